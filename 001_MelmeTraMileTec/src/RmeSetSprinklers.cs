@@ -1,0 +1,133 @@
+using System;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using MelmeTra.RvtCommon;
+using System.Windows.Controls.Primitives;
+using ToolTip = System.Windows.Controls.ToolTip;
+namespace MelmeTra.MileTec
+{
+    [Autodesk.Revit.Attributes.TransactionAttribute(Autodesk.Revit.Attributes.TransactionMode.Manual)]
+    public class RmeSetSprinklers:Autodesk.Revit.UI.IExternalCommand
+    {
+        public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref string message, Autodesk.Revit.DB.ElementSet elements)
+        {
+            UIApplication uiApp = commandData.Application;
+            UIDocument uiDoc = uiApp.ActiveUIDocument;
+            Document doc = uiApp.ActiveUIDocument.Document;
+            Selection sel = uiApp.ActiveUIDocument.Selection;
+            // The transaction is committed in finally even on error or cancel, so any sprinklers
+            // placed before a failure are kept.
+            Transaction transaction = new Transaction(doc, "布置喷淋头");
+            try
+            {
+                transaction.Start();
+
+            MessageBox.Show("请选择一个房间");
+            Room room = doc.GetElement(sel.PickObject(ObjectType.Element, "room")) as Room;
+            LocationPoint roomLocation = room.Location as LocationPoint;
+            XYZ roomXYZ = roomLocation.Point;
+
+            FilteredElementCollector filteredElementCollector = new FilteredElementCollector(doc);
+            filteredElementCollector.OfClass(typeof(PipeType));
+            Element elementPipe = filteredElementCollector.FirstElement();
+
+            // If the pick is not a room, room is null, and room.Location above already threw. The
+            // exception goes to the catch instead of reaching this check.
+            if (null == room)
+            {
+                MessageBox.Show("没有选择房间");
+                return Autodesk.Revit.UI.Result.Cancelled;
+            }
+            
+            BoundingBoxXYZ boundingBoxXYZ = room.get_BoundingBox(doc.ActiveView);
+            // Enabled is set to true just before, so this second check is never true.
+            if (!boundingBoxXYZ.Enabled)
+            {
+                boundingBoxXYZ.Enabled = true;
+            }
+            if (!boundingBoxXYZ.Enabled)
+            {
+                MessageBox.Show("没有选择房间");
+                return Autodesk.Revit.UI.Result.Cancelled;
+            }
+            XYZ max = boundingBoxXYZ.Max;
+            XYZ min = boundingBoxXYZ.Min;
+
+            FrmDlg dlg = new FrmDlg();
+            dlg.ShowDialog();
+            if (dlg.DialogResult == DialogResult.Cancel)
+            {
+                dlg.Close();
+                return Autodesk.Revit.UI.Result.Cancelled;
+            }
+            
+            if (dlg.DialogResult == DialogResult.OK)
+            {
+                FilteredElementCollector collector = new FilteredElementCollector(uiDoc.Document);
+                collector.OfCategory(BuiltInCategory.OST_Sprinklers);
+                FamilySymbol elem = null;
+                // Only the first element in the sprinkler category is used. If it is an instance
+                // rather than a type, elem is null.
+                foreach (Element e in collector)
+                {                  
+                    elem = e as FamilySymbol;
+                    break;
+                }
+                double k = 0;
+                // Both loops step by DisPoVal from mm to feet and stop at 100 ft, so only about
+                // the first 100 ft of the room's bounding box is covered. A DisPoVal of 0 would
+                // never end the loops.
+                for (k = 0; k < 100; )
+                {
+                    double j = 0;
+                    for (j = 0; j < 100; )
+                    {
+                        // The grid starts DisVal in from the box's min X and max Y, with height
+                        // HiVal above the room's location point.
+                        XYZ xyz = new XYZ(min.X + j+ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal), max.Y - k -ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal), roomXYZ.Z + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.HiVal));
+                        // A head is placed only inside the room and at least DisVal from the box's
+                        // min Y and max X edges.
+                        if (room.IsPointInRoom(xyz)&& xyz.Y > min.Y + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) && xyz.X < max.X - ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal))
+                        {
+                            FamilyInstance instance = uiDoc.Document.Create.NewFamilyInstance(xyz, elem
+                            , Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                            instance.get_Parameter(BuiltInParameter.RBS_OFFSET_PARAM).Set(ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.HiVal));
+                        }  
+
+                        // This holds only when the point is between DisVal/2 and DisVal from both
+                        // the max X and min Y edges. It then adds one more head DisVal/2 outside
+                        // min X, on the same row.
+                        if (xyz.Y > min.Y + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) && xyz.X < max.X - ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal)
+                            && xyz.Y - min.Y > ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) / 2 && max.X - xyz.X > ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) / 2
+                            && max.X - xyz.X < ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) && xyz.Y - min.Y < ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal))
+                        { 
+                                XYZ xyz1 = new XYZ(min.X - ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) / 2, max.Y - k - ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal), roomXYZ.Z + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.HiVal));
+                                uiDoc.Document.Create.NewFamilyInstance(xyz1, elem
+                                , Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                        }
+                        j = j + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisPoVal);
+
+                    }
+                    k = k + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisPoVal);
+                }
+
+            }
+            }
+            catch
+            { 
+                MessageBox.Show("操作有误请从新运行命令");
+                
+            }
+            finally
+            {
+                transaction.Commit();
+
+            }
+            return Autodesk.Revit.UI.Result.Succeeded;
+        }
+    }
+}
