@@ -10,7 +10,7 @@ namespace MelmeTra.MileTec
     [Regeneration(RegenerationOption.Manual)]
     [Transaction(TransactionMode.Manual)]
 
-    class Length : IExternalCommand
+    public class Length : IExternalCommand
     {
         /// <summary>
         /// Loops picking points until the user cancels, drawing a detail line per segment in the

@@ -8,7 +8,8 @@ namespace MelmeTra.MileTec
     using Autodesk.Revit.UI.Selection;          
 
     // 局部剖视图
-    internal class RmeViewSection
+    [Autodesk.Revit.Attributes.Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]
+    public class RmeViewSection : IExternalCommand
     {
         /// <summary>
         /// The rectangle is picked before the height is asked for, and both happen with the
@@ -138,7 +139,7 @@ namespace MelmeTra.MileTec
     /// 导入族文件
     /// </summary>
     [Autodesk.Revit.Attributes.Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual), Autodesk.Revit.Attributes.Regeneration(Autodesk.Revit.Attributes.RegenerationOption.Manual)]
-    public class LoadFamily
+    public class LoadFamily : IExternalCommand
     {
         /// <summary>
         /// 导入族方法
