@@ -181,6 +181,9 @@ namespace MelmeTra.MileTec
             if (System.Windows.Forms.DialogResult.OK == openFileDlg.ShowDialog())
             {
                 Family loadedfamily = null;
+                // Loading changes the document, so it runs in a transaction of its own.
+                Transaction trans = new Transaction(doc, "载入族");
+                trans.Start();
 
                 //加载族文件并返回族
                 if (doc.LoadFamily(openFileDlg.FileName, out loadedfamily))
@@ -193,6 +196,7 @@ namespace MelmeTra.MileTec
                 {
                     TaskDialog.Show("Revit", "已经载入，不能再次加载此族文件.");
                 }
+                trans.Commit();
             }
             // A cancelled dialog or an already loaded family still returns Succeeded.
             return Result.Succeeded;

@@ -112,7 +112,7 @@ namespace MelmeTra.Tests.Revit
         /// <summary>Enters the file name into an open-file dialog and confirms it.</summary>
         public static Action<Form> ChooseFile(string path) => form =>
         {
-            Control name = All(form).OfType<ComboBox>().First();
+            Control name = All(form).Where(c => c.GetType() == typeof(ComboBox)).Last();
             name.Text = path;
             All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
         };
