@@ -148,14 +148,11 @@ namespace MelmeTra.MileTec
             {
                 thickness = 25.0;
             }
-            // The chosen value is stored back into Thickness, so a later non-pipe element in the
-            // same run reuses it.
-            Thickness = thickness;
 
             setPipeInsulation(InsulationType);
             // Thickness is in millimetres and is converted to feet for the API. If no insulation
             // type matched the name, m_pipeInsulationType stays null here.
-            PipeInsulation.Create(m_uidoc.Document, elem.Id, m_pipeInsulationType.Id, ProjectConst.MilliMeter2Foot* m_Thickness);
+            PipeInsulation.Create(m_uidoc.Document, elem.Id, m_pipeInsulationType.Id, ProjectConst.MilliMeter2Foot* thickness);
         }
 
        private double OpinionThickness(double d){

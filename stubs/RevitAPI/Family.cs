@@ -146,7 +146,7 @@ namespace Autodesk.Revit.DB
         }
 
         internal override bool HasParameter(string n) => base.HasParameter(n) || (Symbol?.Family?.Values.ContainsKey(n) ?? false);
-        internal override object GetValue(string n) => Values.ContainsKey(n) ? Values[n] : Symbol?.Family?.GetValue(n);
+        internal override object GetValue(string n) => Values.ContainsKey(n) ? Values[n] : Symbol?.Family?.GetValue(n) ?? base.GetValue(n);
     }
 
     public class ConnectorSet : IEnumerable<Connector>
