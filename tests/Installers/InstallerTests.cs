@@ -76,10 +76,13 @@ namespace MelmeTra.Tests.Installers
 
         private static string Finish(Process process)
         {
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(60000));
+            if (!process.WaitForExit(60000))
+            {
+                process.Kill();
+                Assert.Fail("The program did not end.");
+            }
             Assert.Equal(0, process.ExitCode);
-            return output;
+            return process.StandardOutput.ReadToEnd();
         }
 
         private string Run(string program)
@@ -89,19 +92,23 @@ namespace MelmeTra.Tests.Installers
 
         private static string Xdotool(string arguments)
         {
-            Process xdotool = Process.Start(new ProcessStartInfo("timeout", "60 xdotool " + arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+            Process xdotool = Process.Start(new ProcessStartInfo("timeout", "10 xdotool " + arguments) { UseShellExecute = false, RedirectStandardOutput = true });
             string output = xdotool.StandardOutput.ReadToEnd();
             xdotool.WaitForExit();
-            Assert.Equal(0, xdotool.ExitCode);
             return output;
         }
 
-        /// <summary> Waits for the program's message box and presses Enter on its OK button, as its user would. </summary>
+        /// <summary> Presses Enter on the program's message box (its OK button) until the program ends, as its user would. </summary>
         private static void AnswerMessageBox(Process program)
         {
-            string okButton = Xdotool("search --sync --onlyvisible --name ^OK$").Split('\n')[0];
-            Assert.False(program.HasExited);
-            Xdotool("windowfocus --sync " + okButton + " key Return");
+            bool shown = false;
+            for (int i = 0; i < 60 && !program.WaitForExit(500); i++)
+                foreach (string okButton in Xdotool("search --onlyvisible --name ^OK$").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    shown = true;
+                    Xdotool("windowfocus --sync " + okButton + " key Return");
+                }
+            Assert.True(shown && program.HasExited);
         }
 
         private void AssertInstalled(string template, string fileName, string dll)
