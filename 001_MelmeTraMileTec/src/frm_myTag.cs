@@ -286,8 +286,10 @@ namespace MelmeTra.MileTec
         private void txt_space_Leave(object sender, EventArgs e)
         {
             // An equal value counts as a conflict. With Small 1000, Space 1000 warns and Space
-            // 3000 passes. This only warns and does not block OK.
-            if (Convert.ToDouble(this.txtSmall.Text) >= Convert.ToDouble(this.txt_space.Text))
+            // 3000 passes. This only warns and does not block OK. Leave runs before OK's click, so
+            // text that is not a number (an emptied box) is left to OK, which reports it.
+            double small, space;
+            if (double.TryParse(this.txtSmall.Text, out small) && double.TryParse(this.txt_space.Text, out space) && small >= space)
             {
                 this.label5.Visible = true;
                 this.label5.Text = "提醒：标记间距必须大于最小管段长度！";
@@ -303,7 +305,8 @@ namespace MelmeTra.MileTec
 
         private void txtSmall_Leave(object sender, EventArgs e)
         {
-            if (Convert.ToDouble(this.txtSmall.Text) >= Convert.ToDouble(this.txt_space.Text))
+            double small, space;
+            if (double.TryParse(this.txtSmall.Text, out small) && double.TryParse(this.txt_space.Text, out space) && small >= space)
             {
                 this.label5.Visible = true;
                 this.label5.Text = "提醒：最小管段长度必须小于标记间距！";

@@ -121,7 +121,7 @@ namespace MelmeTra.Tests.Installers
             string template = PutMepTemplate();
             Run("CopyFile");
             AssertInstalled(template, "RevitMEPSwift.addin", "MelmeTra.MileTec.dll");
-            Assert.Equal(9, XDocument.Load(template).Root.Elements("AddIn").Count());
+            Assert.Equal(XDocument.Load(Path.Combine(RepoRoot, "bin", "RevitMEPSwift.addin")).Root.Elements("AddIn").Count(), XDocument.Load(template).Root.Elements("AddIn").Count());
         }
 
         [Fact]
