@@ -29,6 +29,7 @@ namespace MelmeTra.MileTec
             // Loading goes through AddExcludedWall and AddExcludedMEPCurve. Those set NeedWrite,
             // so the flag has to be cleared afterwards.
             GetAllExcludedWallAndMEPCurveIdList();
+            NeedWrite = false;
         }
 
         Document RmeDocument
@@ -86,9 +87,10 @@ namespace MelmeTra.MileTec
                 {
                     IList<string> elementIdStringList = null;
 
-                    // Reading the stored list runs inside a transaction that always commits, even
+                    // Reading the stored list runs inside a sub-transaction of the caller's open
+                    // transaction (Revit starts no second transaction) that always commits, even
                     // when reading fails. A failed read leaves both lists null rather than empty.
-                    using (Transaction t = new Transaction(RmeDocument, "MelmeTra_RmeGetOpeningSchema"))
+                    using (SubTransaction t = new SubTransaction(RmeDocument))
                     {
                         try
                         {

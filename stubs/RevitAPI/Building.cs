@@ -67,6 +67,8 @@ namespace Autodesk.Revit.DB
             x.SetAttributeValue("host", HostId.IntegerValue);
             x.SetAttributeValue("min", Min.ToText());
             x.SetAttributeValue("max", Max.ToText());
+            x.SetAttributeValue("width", System.Math.Round(new XYZ(Max.X - Min.X, Max.Y - Min.Y, 0).GetLength() * Units.MillimetresPerFoot, 3));
+            x.SetAttributeValue("height", System.Math.Round(System.Math.Abs(Max.Z - Min.Z) * Units.MillimetresPerFoot, 3));
             return x;
         }
         public override BoundingBoxXYZ get_BoundingBox(View view) => new BoundingBoxXYZ

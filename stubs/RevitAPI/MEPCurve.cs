@@ -47,6 +47,8 @@ namespace Autodesk.Revit.DB
         internal override object GetValue(string n) => n == "CURVE_ELEM_LENGTH" ? Curve.Length : base.GetValue(n);
         internal override bool IsReadOnlyParameter(string n) => n == "CURVE_ELEM_LENGTH";
         internal override bool IsLengthParameter(string n) => n == "CURVE_ELEM_LENGTH" || SizeAttributes.Any(s => s.Value.ToString() == n) || base.IsLengthParameter(n);
+        /// <summary>As in Revit, a new size changes the run's geometry too.</summary>
+        internal override void SetValue(string n, object v) { base.SetValue(n, v); if (SizeAttributes.Any(s => s.Value.ToString() == n)) Changing(); }
 
         /// <summary>A new run takes the sizes its type gives (diameter, width, height attributes of the type).</summary>
         internal static T Make<T>(Document doc, XYZ start, XYZ end, ElementType type) where T : MEPCurve, new()
@@ -120,7 +122,7 @@ namespace Autodesk.Revit.DB.Electrical
         internal override IEnumerable<KeyValuePair<string, BuiltInParameter>> SizeAttributes => new CableTray().SizeAttributes;
     }
 
-    public class CableTray : MEPCurve
+    public partial class CableTray : MEPCurve
     {
         internal override BuiltInParameter WidthParameter => BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM;
         internal override BuiltInParameter HeightParameter => BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM;

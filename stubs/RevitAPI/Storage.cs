@@ -77,10 +77,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             return e;
         }
 
+        /// <summary>Writes the set fields, and unset array fields empty, so the schema read back keeps them.</summary>
         internal XElement Write() => new XElement("entity",
             new XAttribute("schema", Schema.GUID), new XAttribute("name", Schema.SchemaName ?? ""),
-            values.Select(kv => new XElement("f", new XAttribute("n", kv.Key),
-                kv.Value is IList<string> l ? l.Select(s => new XElement("v", s)) : (object)new XElement("v", kv.Value))));
+            Schema.Fields.Where(f => f.IsArray || values.ContainsKey(f.FieldName)).Select(f => new XElement("f", new XAttribute("n", f.FieldName),
+                !values.TryGetValue(f.FieldName, out object v) ? null : v is IList<string> l ? l.Select(s => new XElement("v", s)) : (object)new XElement("v", v))));
 
         /// <summary>Reads an entity; a schema the session doesn't know yet is made from what the file holds.</summary>
         internal static Entity Read(XElement x)
