@@ -78,6 +78,7 @@ namespace MelmeTra.Tests.Revit
                 finally
                 {
                     timer.Stop();
+                    Application.DoEvents(); // lets the closed windows leave the screen before the thread ends
                     Console.SetIn(oldIn);
                     Console.SetOut(oldOut);
                 }
