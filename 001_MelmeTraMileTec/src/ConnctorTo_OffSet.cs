@@ -17,7 +17,8 @@ namespace MelmeTra.MileTec
     /// that state between runs, so arr, b, t and the stored pipes start from the previous run's
     /// values on a reused instance.
     /// </summary>
-    public class ConnctorTo_OffSet
+    [Autodesk.Revit.Attributes.Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]
+    public class ConnctorTo_OffSet : IExternalCommand
     {
         private string typename;
         /// <summary> 
@@ -583,10 +584,11 @@ namespace MelmeTra.MileTec
                             {
                                 foreach (Connector con in pipe4.ConnectorManager.Connectors)
                                 {
-                                    // conn3 is the far end of the previous main segment (pipe4).
+                                    // conn3 is the previous main segment's (pipe4's) end at the
+                                    // previous joint p2; a split main's second half starts there.
                                     // It is non-null only once a main already reaches the previous
                                     // joint, and then the joint needs a tee rather than an elbow.
-                                    if (con.ConnectorType != ConnectorType.Logical && con.Origin.IsAlmostEqualTo(lc1.Curve.get_EndPoint(1)))
+                                    if (con.ConnectorType != ConnectorType.Logical && con.Origin.IsAlmostEqualTo(p2))
                                     {
                                         conn3 = con;
                                     }
@@ -658,7 +660,8 @@ namespace MelmeTra.MileTec
                                 doc.Create.NewTeeFitting(conn3, conn7, conn4);
                             }
                             // The main segment just drawn becomes "previous main" for the next
-                            // head. For a split main, that is the second half, which ends at p4.
+                            // head. For a split main, that is the second half, which runs from p4
+                            // to the split point.
                             if (pipe2 != null || pipe8 != null)
                             {
                                 if (pipe8 == null)
@@ -1257,7 +1260,7 @@ namespace MelmeTra.MileTec
                             {
                                 foreach (Connector con in pipe4.ConnectorManager.Connectors)
                                 {
-                                    if (con.ConnectorType != ConnectorType.Logical && con.Origin.IsAlmostEqualTo(lc1.Curve.get_EndPoint(1)))
+                                    if (con.ConnectorType != ConnectorType.Logical && con.Origin.IsAlmostEqualTo(p2))
                                     {
                                         conn3 = con;
                                     }

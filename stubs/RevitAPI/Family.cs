@@ -145,8 +145,8 @@ namespace Autodesk.Revit.DB
             return x;
         }
 
-        internal override bool HasParameter(string n) => base.HasParameter(n) || (Symbol?.Family?.Values.ContainsKey(n) ?? false);
-        internal override object GetValue(string n) => Values.ContainsKey(n) ? Values[n] : Symbol?.Family?.GetValue(n);
+        internal override bool HasParameter(string n) => IsOffset(n) || base.HasParameter(n) || (Symbol?.Family?.Values.ContainsKey(n) ?? false);
+        internal override object GetValue(string n) => IsOffset(n) ? Offset : Values.ContainsKey(n) ? Values[n] : Symbol?.Family?.GetValue(n);
     }
 
     public class ConnectorSet : IEnumerable<Connector>

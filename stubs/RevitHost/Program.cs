@@ -64,7 +64,9 @@ namespace RevitHost
         /// <summary>Loads the manifest's assembly (a path relative to the manifest, or as CopyFile wrote it) and makes the class.</summary>
         static object Create(string assemblyPath, string fullClassName, string manifestPath)
         {
-            string path = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(manifestPath)), assemblyPath);
+            // As on Windows, a relative path joins the manifest's folder with '\' (found under MONO_IOMAP=all),
+            // so add-in code that cuts its own folder out of its path at the last '\' works.
+            string path = Path.IsPathRooted(assemblyPath) ? assemblyPath : Path.GetDirectoryName(Path.GetFullPath(manifestPath)) + "\\" + assemblyPath;
             if (!File.Exists(path)) path = path.Replace('\\', '/');
             Type type = Assembly.LoadFrom(path).GetType(fullClassName, true);
             return Activator.CreateInstance(type);

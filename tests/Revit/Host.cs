@@ -112,7 +112,8 @@ namespace MelmeTra.Tests.Revit
         /// <summary>Enters the file name into an open-file dialog and confirms it.</summary>
         public static Action<Form> ChooseFile(string path) => form =>
         {
-            Control name = All(form).OfType<ComboBox>().First();
+            // Mono's dialog has three combo boxes; the file name's is the one that can be typed in.
+            Control name = All(form).OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList);
             name.Text = path;
             All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
         };
