@@ -78,6 +78,8 @@ namespace MelmeTra.Tests.Revit
                 finally
                 {
                     timer.Stop();
+                    // Lets Mono take the closed windows off the screen; else they stay there (for xdotool to find).
+                    Application.DoEvents();
                     Console.SetIn(oldIn);
                     Console.SetOut(oldOut);
                 }
