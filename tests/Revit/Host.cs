@@ -78,7 +78,8 @@ namespace MelmeTra.Tests.Revit
                 finally
                 {
                     timer.Stop();
-                    Application.DoEvents(); // lets the closed windows leave the screen before the thread ends
+                    // Lets Mono take the closed windows off the screen; else they stay there (for xdotool to find).
+                    Application.DoEvents();
                     Console.SetIn(oldIn);
                     Console.SetOut(oldOut);
                 }
@@ -113,7 +114,8 @@ namespace MelmeTra.Tests.Revit
         /// <summary>Enters the file name into an open-file dialog and confirms it.</summary>
         public static Action<Form> ChooseFile(string path) => form =>
         {
-            Control name = All(form).Where(c => c.GetType() == typeof(ComboBox)).Last();
+            // Mono's dialog has three combo boxes; the file name's is the one that can be typed in.
+            Control name = All(form).OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList);
             name.Text = path;
             All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
         };
