@@ -8,6 +8,9 @@ using System.Xml.Linq;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 
+// The host stand-in rolls back a transaction a command left open, as Revit does.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("RevitHost")]
+
 namespace Autodesk.Revit.DB
 {
     public partial class Document

@@ -53,7 +53,16 @@ namespace RevitHost
             if (!(instance is IExternalCommand externalCommand) || instance.GetType().GetCustomAttribute<TransactionAttribute>() == null)
                 throw new InvalidOperationException(entry.FullClassName + " is not an external command with a Transaction attribute.");
             string message = "";
-            Result result = externalCommand.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet());
+            Result result;
+            // As Revit does: a command's exception is reported as its failure, and what a
+            // transaction it left open changed is discarded.
+            try { result = externalCommand.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet()); }
+            catch (Exception e) { result = Result.Failed; message = e.GetType().Name + ": " + e.Message; }
+            if (document.IsModifiable)
+            {
+                document.ActiveTransaction.RollBack();
+                Console.WriteLine("A transaction the command left open was rolled back.");
+            }
             Console.WriteLine("Result: " + result + (message != "" ? " (" + message + ")" : ""));
 
             foreach (var a in applications) a.Instance.OnShutdown(a.Controlled);
