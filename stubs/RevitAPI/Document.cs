@@ -324,7 +324,21 @@ namespace Autodesk.Revit.Creation
         public DB.Mechanical.Duct NewDuct(XYZ startPoint, XYZ endPoint, DB.Mechanical.DuctType ductType) =>
             MEPCurve.Make<DB.Mechanical.Duct>(doc, startPoint, endPoint, ductType);
 
-        public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2) => NewFitting(connector1, connector2);
+        /// <summary>
+        /// As in Revit, an elbow between two runs whose ends don't meet stands where their centre lines
+        /// cross, and each run's given end is lengthened or shortened to that point.
+        /// </summary>
+        public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2)
+        {
+            if (connector1?.Owner is MEPCurve run1 && connector2?.Owner is MEPCurve run2 && !connector1.Origin.IsAlmostEqualTo(connector2.Origin)
+                && Line.CreateUnbound(connector1.Origin, connector1.CoordinateSystem.BasisZ)
+                       .Intersect(Line.CreateUnbound(connector2.Origin, connector2.CoordinateSystem.BasisZ), out IntersectionResultArray r) == SetComparisonResult.Overlap)
+            {
+                connector1 = run1.MoveEnd(connector1.Id, r[0].XYZPoint);
+                connector2 = run2.MoveEnd(connector2.Id, r[0].XYZPoint);
+            }
+            return NewFitting(connector1, connector2);
+        }
         public FamilyInstance NewTeeFitting(Connector connector1, Connector connector2, Connector connector3) => NewFitting(connector1, connector2, connector3);
         public FamilyInstance NewCrossFitting(Connector connector1, Connector connector2, Connector connector3, Connector connector4) => NewFitting(connector1, connector2, connector3, connector4);
 

@@ -37,6 +37,14 @@ namespace Autodesk.Revit.DB
             return new List<Connector> { new Connector(this, 0, a, -d, def), new Connector(this, 1, b, d, def) };
         }
 
+        /// <summary>The run with its end (0 start, 1 end) at the point; gives that end's connector.</summary>
+        internal Connector MoveEnd(int end, XYZ point)
+        {
+            if (!Curve.GetEndPoint(end).IsAlmostEqualTo(point))
+                ((LocationCurve)Location).Curve = end == 0 ? Line.CreateBound(point, Curve.GetEndPoint(1)) : Line.CreateBound(Curve.GetEndPoint(0), point);
+            return EndConnectors()[end];
+        }
+
         internal override IEnumerable<KeyValuePair<string, BuiltInParameter>> SizeAttributes => new[]
         {
             new KeyValuePair<string, BuiltInParameter>("diameter", DiameterParameter),
