@@ -84,8 +84,7 @@ namespace Autodesk.Revit.DB.Plumbing
 {
     public class PipeType : MEPCurveType
     {
-        internal override IEnumerable<KeyValuePair<string, BuiltInParameter>> SizeAttributes =>
-            new[] { new KeyValuePair<string, BuiltInParameter>("diameter", BuiltInParameter.RBS_PIPE_DIAMETER_PARAM) };
+        internal override IEnumerable<KeyValuePair<string, BuiltInParameter>> SizeAttributes => new Pipe().SizeAttributes;
     }
 
     public class Pipe : MEPCurve
