@@ -111,13 +111,18 @@ namespace MelmeTra.Tests.Revit
 
         public static void Press(Form form, string button) => Find<Button>(form, button).PerformClick();
 
-        /// <summary>Enters the file name into an open-file dialog and confirms it.</summary>
+        /// <summary>Opens the file's folder in an open-file dialog, then enters the file name and confirms it.</summary>
         public static Action<Form> ChooseFile(string path) => form =>
         {
             // Mono's dialog has three combo boxes; the file name's is the one that can be typed in.
             Control name = All(form).OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList);
+            Button open = All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open");
+            // The dialog starts in the folder it was last closed in; when that folder is gone it starts
+            // on the desktop, and confirming a file there fails when ~/Desktop doesn't exist.
+            name.Text = Path.GetDirectoryName(path);
+            open.PerformClick();
             name.Text = path;
-            All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+            open.PerformClick();
         };
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
