@@ -172,16 +172,17 @@ namespace MelmeTra.MileTec
         {
             if (_excludes == null) _excludes = new RmeOpeningExclude(_document);
             List<MEPCurve> runs = Runs(null);
-            foreach (Wall wall in walls) Update(wall, runs, inScope);
+            // Each wall changes only its own openings, so one collection serves every wall.
+            List<Opening> openings = Openings(null);
+            foreach (Wall wall in walls) Update(wall, runs, openings.Where(o => o.Host.Id == wall.Id).ToList(), inScope);
         }
 
         /// <summary>
         /// Recuts the wall's openings for the runs in scope and those it already has openings for;
         /// an opening that stays as it is is kept, the others are replaced.
         /// </summary>
-        void Update(Wall wall, List<MEPCurve> runs, Func<MEPCurve, bool> inScope)
+        void Update(Wall wall, List<MEPCurve> runs, List<Opening> old, Func<MEPCurve, bool> inScope)
         {
-            List<Opening> old = Openings(null).Where(o => o.Host.Id == wall.Id).ToList();
             HashSet<string> recorded = new HashSet<string>(old.SelectMany(o => RecordOf(o)));
             List<Cut> cuts = new List<Cut>();
             if (!Excluded(_excludes.RmeExcludedWallIdList, wall))
