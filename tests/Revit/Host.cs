@@ -63,7 +63,9 @@ namespace MelmeTra.Tests.Revit
                             run.Messages.Add(MessageText(form));
                             form.DialogResult = DialogResult.OK;
                         }
-                        else if (queue.Count > 0) queue.Dequeue()(form);
+                        // Answered from the window's own loop, not from this tick, so that a message box the
+                        // answer brings up is answered too (a timer doesn't tick again while its tick runs).
+                        else if (queue.Count > 0) form.BeginInvoke(queue.Dequeue(), form);
                         else { run.Messages.Add("unexpected window " + form.Text); form.DialogResult = DialogResult.Cancel; }
                     }
                 };

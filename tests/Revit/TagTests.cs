@@ -52,8 +52,9 @@ namespace MelmeTra.Tests.Revit
             User.Type(form, "txtSmall", small);
             form.ActiveControl = User.Find<TextBox>(form, "txt_space");
             User.Type(form, "txt_space", space);
-            // Clicked from the dialog's own loop (the spacing box loses the focus first), so that the harness can answer a message box.
-            form.BeginInvoke((Action)(() => { User.Find<Button>(form, "button1").Select(); User.Press(form, "button1"); }));
+            // The spacing box loses the focus first.
+            User.Find<Button>(form, "button1").Select();
+            User.Press(form, "button1");
         };
 
         static string Items(ComboBox types) => string.Join(",", types.Items.Cast<string>().OrderBy(s => s, StringComparer.Ordinal));
