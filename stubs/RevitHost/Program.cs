@@ -1,6 +1,6 @@
 // Stand-in for the Revit host program, which can't be had here: it opens a model file, loads the
 // add-in named by a manifest, starts its applications, runs one command, shuts the applications
-// down, saves the model and prints what it holds. See stubs/README.md.
+// down, saves the model (when the command succeeded) and prints what it holds. See stubs/README.md.
 using System;
 using System.IO;
 using System.Linq;
@@ -29,7 +29,7 @@ namespace RevitHost
 
         /// <summary>
         /// Runs the command whose class (full or short name) the manifest lists, on the model file,
-        /// and saves the model back. Without a manifest, RevitMEPSwift.addin beside this program.
+        /// and saves the model back when it succeeded. Without a manifest, RevitMEPSwift.addin beside this program.
         /// </summary>
         public static Result Run(string modelPath, string command, string manifestPath = null)
         {
@@ -66,7 +66,9 @@ namespace RevitHost
             Console.WriteLine("Result: " + result + (message != "" ? " (" + message + ")" : ""));
 
             foreach (var a in applications) a.Instance.OnShutdown(a.Controlled);
-            document.Save(modelPath);
+            // As Revit does, the changes of a command that did not succeed are undone: the model stays as it was.
+            if (result == Result.Succeeded) document.Save(modelPath);
+            else Console.WriteLine("The command's changes were undone.");
             return result;
         }
 
