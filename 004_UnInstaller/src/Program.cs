@@ -8,8 +8,7 @@ namespace UnInstaller
     {
         static void Main(string[] args)
         {
-            // One failure anywhere skips every remaining product and ends with the single fixed
-            // message.
+            // One failure anywhere skips every remaining product and ends with its message.
             try
             {
                 var allInstalledProducts = RevitProductUtility.GetAllInstalledRevitProducts();//获取已安装的所有Revit产品
@@ -25,9 +24,9 @@ namespace UnInstaller
                     }                  
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                System.Console.WriteLine("Double copy is not allowed, which was not expected.");
+                System.Console.WriteLine(ex.Message);
             }
  
         }

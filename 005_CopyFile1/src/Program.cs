@@ -61,7 +61,8 @@ namespace CopyFile_1
             }
             catch(Exception ex)
             {
-                // Every exception prints this same message.
+                // Every exception prints its own message, then this same one.
+                Console.WriteLine(ex.Message);
                 Console.WriteLine("Double copy is not allowed, which was not expected.");
             }
 
