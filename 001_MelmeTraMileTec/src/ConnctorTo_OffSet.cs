@@ -112,6 +112,10 @@ namespace MelmeTra.MileTec
             frm_PipePiameter frm_piz = new frm_PipePiameter();
             ConnctorTo_FrmDlg cft = new ConnctorTo_FrmDlg(commandData);
             cft.ShowDialog();
+            if (cft.DialogResult == DialogResult.Cancel)
+            {
+                return Result.Cancelled;
+            }
             // The transaction is created here but only started after the user has finished picking
             // heads and the side point. Failing or cancelled picks before that point therefore
             // leave nothing in the model.
@@ -131,10 +135,10 @@ namespace MelmeTra.MileTec
                         pickList = sel.PickElementsByRectangle(new SelectionFilter1(), "请框选喷头：");
                         XYZ pos = uidoc.Selection.PickPoint();
                         // Elements already selected before the command are appended to the
-                        // rectangle pick, so a head can appear twice.
+                        // rectangle pick, unless the rectangle already holds them.
                         foreach (Element e in sel.Elements)
                         {
-                            if (e is FamilyInstance)
+                            if (e is FamilyInstance && !pickList.Any(p => p.Id.IntegerValue == e.Id.IntegerValue))
                             {
                                 pickList.Add(e as FamilyInstance);
                             }
@@ -203,9 +207,8 @@ namespace MelmeTra.MileTec
                         // NewPipe call.
                         typename = cft.comboBox1.Text;
                         PipeType selPipeType = SetPipeType(typename);
-                        // DialogResult is read after the transaction has started, so a Cancel here
-                        // still passes through the finally block. That block commits an empty
-                        // transaction.
+                        // A Cancel has already ended the command right after the dialog, so only
+                        // OK reaches this point.
                         if (cft.DialogResult == DialogResult.Cancel)
                         {
                             cft.Close();
@@ -284,8 +287,8 @@ namespace MelmeTra.MileTec
                                 p666.SetValueString("25");
                             }
                             // The row is horizontal, so the offset branch runs along Y, toward the
-                            // side of the picked point.
-                            if (Math.Abs(pointObject3.Point.Y - pointObject4.Point.Y) < 1e-10)
+                            // side of the picked point. A single head counts as a vertical row above.
+                            else if (Math.Abs(pointObject3.Point.Y - pointObject4.Point.Y) < 1e-10)
                             {
                                 if (p1.Y < pos.Y)
                                 {
@@ -1367,16 +1370,18 @@ namespace MelmeTra.MileTec
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // Reported as success even when an exception stopped the layout partway.
-                    return Result.Succeeded;
+                    // An exception that stopped the layout partway is the command's failure, which
+                    // Revit undoes.
+                    message = ex.Message;
+                    return Result.Failed;
                 }
                 finally
                 {
                     // This commit also runs on every early return taken after trans.Start(), for
-                    // example on Cancel, on a short diameter table, or on "请使用点选". Whatever was
-                    // built up to that point stays in the model. Returns taken before Start leave
+                    // example on a short diameter table or on "请使用点选". Those return Failed, so
+                    // Revit undoes what was built up to that point. Returns taken before Start leave
                     // the transaction unstarted, so nothing is committed.
                     if (trans.GetStatus() == TransactionStatus.Started)
                     {

@@ -35,31 +35,36 @@ namespace MelmeTra.MileTec
                     // into a continuous path.
                     if (startPoint == null)
                         startPoint = SelectPoint(uiDoc);
-                    endPoint = SelectPoint(uiDoc);
+                    if (startPoint != null)
+                        endPoint = SelectPoint(uiDoc);
 
-                    // A null end point means the pick was cancelled, which ends the loop.
+                    // A null end point means a pick (the first or a later one) was cancelled,
+                    // which ends the loop.
                     if (endPoint == null)
                     {
-                        MessageBox.Show("路径长度为：" + lengths);
                         break;
                     }
 
-                    Transaction trans = new Transaction(uiDoc.Document, "创建路径");
-                    trans.Start();
-                    //创建线并且添加到文档中
-                    Autodesk.Revit.DB.Curve DetailApplication = doc.Application.Create.NewLine(startPoint, endPoint, true);
+                    // Disposing a transaction that did not commit (the line could not be drawn)
+                    // rolls it back, so the lines drawn so far can still be deleted below.
+                    using (Transaction trans = new Transaction(uiDoc.Document, "创建路径"))
+                    {
+                        trans.Start();
+                        //创建线并且添加到文档中
+                        Autodesk.Revit.DB.Curve DetailApplication = doc.Application.Create.NewLine(startPoint, endPoint, true);
 
-                    Autodesk.Revit.DB.View acview = data.Application.ActiveUIDocument.Document.ActiveView;
-                    Autodesk.Revit.DB.DetailCurve detailCurve = doc.Create.NewDetailCurve(acview, DetailApplication);
-                    ElementId ci = detailCurve.Id;
-                    detailCurveIds.Add(ci);
+                        Autodesk.Revit.DB.View acview = data.Application.ActiveUIDocument.Document.ActiveView;
+                        Autodesk.Revit.DB.DetailCurve detailCurve = doc.Create.NewDetailCurve(acview, DetailApplication);
+                        ElementId ci = detailCurve.Id;
+                        detailCurveIds.Add(ci);
 
-                    trans.Commit();
-                    startPoint = endPoint;
-                    endPoint = null;
-                    // Adds the length parameter's display string, so the total follows the
-                    // project's display units and formatting rather than internal feet.
-                    lengths = lengths + Convert.ToDouble(detailCurve.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsValueString());
+                        trans.Commit();
+                        startPoint = endPoint;
+                        endPoint = null;
+                        // Adds the length in millimetres, from the parameter's value in internal
+                        // feet, whatever the project's display units and formatting.
+                        lengths = lengths + detailCurve.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble() / MelmeTra.RvtCommon.ProjectConst.MilliMeter2Foot;
+                    }
                 }
             }
             catch (Exception ex)
@@ -67,7 +72,6 @@ namespace MelmeTra.MileTec
                 MessageBox.Show(ex.Message.ToString());
             }
             MessageBox.Show("路径长度为：" + lengths);
-            MessageBox.Show(detailCurveIds.Count.ToString());
             // Runs after the catch too, so lines drawn before an error are still removed.
             Transaction trans1 = new Transaction(uiDoc.Document, "创建路径");
             trans1.Start();

@@ -121,8 +121,8 @@ namespace MelmeTra.MileTec
             }
             finally
             {
-                // The commit runs on every path, so a section box is kept even when the catch has
-                // already returned Failed.
+                // The commit runs on every path; when the catch has returned Failed, Revit undoes
+                // it.
                 transaction.Commit();
             }
 

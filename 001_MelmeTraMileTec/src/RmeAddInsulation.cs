@@ -92,9 +92,10 @@ namespace MelmeTra.MileTec
             return true;
         }
 
+        // An element that is not a family instance (a wall, say) arrives as null and is skipped.
         internal bool checkElement(FamilyInstance elem)
         {
-            if (elem.get_Parameter(BuiltInParameter.RBS_REFERENCE_INSULATION_THICKNESS).AsDouble() != 0)
+            if (elem == null || elem.get_Parameter(BuiltInParameter.RBS_REFERENCE_INSULATION_THICKNESS).AsDouble() != 0)
             {
                 return false;
             }
@@ -151,7 +152,11 @@ namespace MelmeTra.MileTec
 
             setPipeInsulation(InsulationType);
             // Thickness is in millimetres and is converted to feet for the API. If no insulation
-            // type matched the name, m_pipeInsulationType stays null here.
+            // type matched the name, the command reports it and fails.
+            if (m_pipeInsulationType == null)
+            {
+                throw new InvalidOperationException("找不到管道保温类型：" + InsulationType);
+            }
             PipeInsulation.Create(m_uidoc.Document, elem.Id, m_pipeInsulationType.Id, ProjectConst.MilliMeter2Foot* thickness);
         }
 

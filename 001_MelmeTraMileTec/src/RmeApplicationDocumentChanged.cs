@@ -43,8 +43,11 @@ namespace MelmeTra.MileTec
         Result IExternalApplication.OnShutdown(UIControlledApplication application)
         {
             // This uses the static instance set in OnStartup. If startup threw before the instance
-            // was created, it is still null here.
-            UpdaterRegistry.UnregisterUpdater(OpeningUpdater.GetUpdaterId());
+            // was created, it is still null here and there is nothing to unregister.
+            if (OpeningUpdater != null)
+            {
+                UpdaterRegistry.UnregisterUpdater(OpeningUpdater.GetUpdaterId());
+            }
             return Result.Succeeded;
         }
 

@@ -20,7 +20,7 @@ namespace MelmeTra.MileTec
             Document doc = uiApp.ActiveUIDocument.Document;
             Selection sel = uiApp.ActiveUIDocument.Selection;
             // The transaction is committed in finally even on error or cancel, so any sprinklers
-            // placed before a failure are kept.
+            // placed before a caught error are kept; on cancel Revit undoes it.
             Transaction transaction = new Transaction(doc, "布置喷淋头");
             try
             {
@@ -28,15 +28,14 @@ namespace MelmeTra.MileTec
 
             MessageBox.Show("请选择一个房间");
             Room room = doc.GetElement(sel.PickObject(ObjectType.Element, "room")) as Room;
-            LocationPoint roomLocation = room.Location as LocationPoint;
-            XYZ roomXYZ = roomLocation.Point;
+            LocationPoint roomLocation = room?.Location as LocationPoint;
+            XYZ roomXYZ = roomLocation?.Point;
 
             FilteredElementCollector filteredElementCollector = new FilteredElementCollector(doc);
             filteredElementCollector.OfClass(typeof(PipeType));
             Element elementPipe = filteredElementCollector.FirstElement();
 
-            // If the pick is not a room, room is null, and room.Location above already threw. The
-            // exception goes to the catch instead of reaching this check.
+            // If the pick is not a room, room is null, and this check reports it.
             if (null == room)
             {
                 MessageBox.Show("没有选择房间");
@@ -57,7 +56,8 @@ namespace MelmeTra.MileTec
             XYZ max = boundingBoxXYZ.Max;
             XYZ min = boundingBoxXYZ.Min;
 
-            FrmDlg dlg = new FrmDlg();
+            using (FrmDlg dlg = new FrmDlg())
+            {
             dlg.ShowDialog();
             if (dlg.DialogResult == DialogResult.Cancel)
             {
@@ -68,23 +68,26 @@ namespace MelmeTra.MileTec
             if (dlg.DialogResult == DialogResult.OK)
             {
                 FilteredElementCollector collector = new FilteredElementCollector(uiDoc.Document);
-                collector.OfCategory(BuiltInCategory.OST_Sprinklers);
+                collector.OfCategory(BuiltInCategory.OST_Sprinklers).OfClass(typeof(FamilySymbol));
                 FamilySymbol elem = null;
-                // Only the first element in the sprinkler category is used. If it is an instance
-                // rather than a type, elem is null.
+                // Only the first sprinkler type is used.
                 foreach (Element e in collector)
                 {                  
                     elem = e as FamilySymbol;
                     break;
                 }
                 double k = 0;
-                // Both loops step by DisPoVal from mm to feet and stop at 100 ft, so only about
-                // the first 100 ft of the room's bounding box is covered. A DisPoVal of 0 would
-                // never end the loops.
-                for (k = 0; k < 100; )
+                // Both loops step by DisPoVal from mm to feet across the room's bounding box, so a
+                // spacing that is not positive would never end them.
+                if (System.Convert.ToDouble(dlg.DisPoVal) <= 0)
+                {
+                    MessageBox.Show("喷头间距必须大于0");
+                    return Autodesk.Revit.UI.Result.Cancelled;
+                }
+                for (k = 0; k < max.Y - min.Y; )
                 {
                     double j = 0;
-                    for (j = 0; j < 100; )
+                    for (j = 0; j < max.X - min.X; )
                     {
                         // The grid starts DisVal in from the box's min X and max Y, with height
                         // HiVal above the room's location point.
@@ -115,6 +118,7 @@ namespace MelmeTra.MileTec
                     k = k + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisPoVal);
                 }
 
+            }
             }
             }
             catch

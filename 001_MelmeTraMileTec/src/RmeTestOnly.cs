@@ -35,8 +35,8 @@ namespace MelmeTra.MileTec
         }
 
         /// <summary>
-        /// Entry point of the command. It always reports Succeeded, including when the dialog is
-        /// closed or a creation step throws.
+        /// Entry point of the command. It reports Succeeded, also when the dialog is closed, and
+        /// Failed with the error when a creation step throws.
         /// </summary>
         public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref string message, Autodesk.Revit.DB.ElementSet elements)
         {
@@ -262,14 +262,16 @@ namespace MelmeTra.MileTec
 
                     }
 
-                    catch
+                    catch (System.Exception ex)
                     {
+                        message = ex.Message;
+                        return Autodesk.Revit.UI.Result.Failed;
                     }
 
                     finally
                     {
-                        // The commit runs whether or not a step above threw, so anything created
-                        // before an exception is kept.
+                        // The commit runs whether or not a step above threw; after an exception
+                        // the command reports Failed, and Revit undoes what was created.
                         t.Commit();
                     }
                 }
@@ -334,22 +336,25 @@ namespace MelmeTra.MileTec
 
                 if (System.Windows.Forms.DialogResult.OK == openFileDialog.ShowDialog())
                 {
-                    Transaction T = new Transaction(RmeDocument, "charu");
-                    T.Start();
-                    Family family = null;
-                    // LoadFamily returns false when a family of that name is already in the
-                    // document. In that case family stays null and the message below is shown.
-                    if (RmeDocument.LoadFamily(openFileDialog.FileName, out family))
+                    // Disposing the transaction rolls it back when loading throws.
+                    using (Transaction T = new Transaction(RmeDocument, "charu"))
                     {
-                        loadFamily = family;
-                        string name = family.Name;
-                        Autodesk.Revit.UI.TaskDialog.Show("Revit", "族文件已加载. 名字是 " + name);
+                        T.Start();
+                        Family family = null;
+                        // LoadFamily returns false when a family of that name is already in the
+                        // document. In that case family stays null and the message below is shown.
+                        if (RmeDocument.LoadFamily(openFileDialog.FileName, out family))
+                        {
+                            loadFamily = family;
+                            string name = family.Name;
+                            Autodesk.Revit.UI.TaskDialog.Show("Revit", "族文件已加载. 名字是 " + name);
+                        }
+                        else
+                        {
+                            Autodesk.Revit.UI.TaskDialog.Show("Revit", "已经载入，不能再次加载此族文件.");
+                        }
+                        T.Commit();
                     }
-                    else
-                    {
-                        Autodesk.Revit.UI.TaskDialog.Show("Revit", "已经载入，不能再次加载此族文件.");
-                    }
-                    T.Commit();
 
                 }
             }

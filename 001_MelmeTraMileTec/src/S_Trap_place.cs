@@ -35,6 +35,7 @@ namespace MelmeTra.MileTec
         Connector connector7;
         public Autodesk.Revit.UI.Result Execute(ExternalCommandData commandData, ref string messages, Autodesk.Revit.DB.ElementSet elements)
         {
+            Autodesk.Revit.DB.Transaction trans = null, trans1 = null, trans2 = null, trans3 = null;
             try
             {
                 var uiApp = commandData.Application;
@@ -43,7 +44,7 @@ namespace MelmeTra.MileTec
                 Selection sel = uiApp.ActiveUIDocument.Selection;
                 FilteredElementCollector collector = new FilteredElementCollector(uiApp.ActiveUIDocument.Document);
                 //加载存水弯族
-                Autodesk.Revit.DB.Transaction trans = new Autodesk.Revit.DB.Transaction(Doc, "charu");
+                trans = new Autodesk.Revit.DB.Transaction(Doc, "charu");
                 trans.Start();
                 FamilySymbol fs1 = null;
                 // If no symbol matches, fs1 is left as the last symbol in the collection. The name
@@ -70,7 +71,7 @@ namespace MelmeTra.MileTec
                     fs1 = LoadPTrapFamilySymbol(uiApp);
                 }
                 trans.Commit();
-                Autodesk.Revit.DB.Transaction trans1 = new Autodesk.Revit.DB.Transaction(Doc, "sss");
+                trans1 = new Autodesk.Revit.DB.Transaction(Doc, "sss");
                 trans1.Start();
                 //拾取洁具
 
@@ -142,7 +143,7 @@ namespace MelmeTra.MileTec
 
 
                 //进行实例与竖直管的旋转
-                Autodesk.Revit.DB.Transaction trans2 = new Autodesk.Revit.DB.Transaction(Doc, "ks");
+                trans2 = new Autodesk.Revit.DB.Transaction(Doc, "ks");
                 trans2.Start();
                 Autodesk.Revit.DB.Element e2 = f1;   //创建存水弯族实例
 
@@ -288,7 +289,7 @@ namespace MelmeTra.MileTec
                 trans2.Commit();
 
                 //链接各部分
-                Autodesk.Revit.DB.Transaction trans3 = new Autodesk.Revit.DB.Transaction(Doc, "lianjie");
+                trans3 = new Autodesk.Revit.DB.Transaction(Doc, "lianjie");
                 trans3.Start();
 
 
@@ -329,9 +330,11 @@ namespace MelmeTra.MileTec
                 }
                 if (pts == null)
                 {
-                    // Execution continues after the message. connector4 to connector7 are set only
-                    // inside the block below, and the elbow step after it reads connector6.
+                    // connector4 to connector7 are set only inside the block below, and the elbow
+                    // step after it reads connector6, so the command stops after the message.
                     System.Windows.Forms.MessageBox.Show("请确保竖直管和水平管在同一平面上！！", "提示");
+                    trans3.RollBack();
+                    return Autodesk.Revit.UI.Result.Failed;
                 }
                 //判断交点距离两个管的距离进行区分，交点距离近的连接管的连接器进行连接
                 if (pts != null)
@@ -389,10 +392,18 @@ namespace MelmeTra.MileTec
                 return Autodesk.Revit.UI.Result.Succeeded;
 
             }
-            catch
+            catch (Exception ex)
             {
                 // Any exception ends here, including a cancelled PickObject or a null connector.
-                // Transactions started before the failure are not committed.
+                // The transaction it left open is rolled back, and the error is reported.
+                messages = ex.Message;
+                foreach (Autodesk.Revit.DB.Transaction t in new[] { trans, trans1, trans2, trans3 })
+                {
+                    if (t != null && t.GetStatus() == TransactionStatus.Started)
+                    {
+                        t.RollBack();
+                    }
+                }
                 return Autodesk.Revit.UI.Result.Failed;
             }
         }
@@ -502,18 +513,15 @@ namespace MelmeTra.MileTec
             LocationCurve p1 = pipe1.Location as LocationCurve;
             LocationCurve p2 = pipe2.Location as LocationCurve;
             XYZ a1 = p1.Curve.GetEndPoint(0);
-            // Endpoints are rounded to whole feet before the intersection test. This lets axes
-            // that nearly cross be treated as crossing, but it can move a point by up to half a
-            // foot. The rounded points are used only to choose ends, not for the fitting itself.
-            XYZ pt1 = new XYZ(Math.Round(a1.X), Math.Round(a1.Y), Math.Round(a1.Z));
+            // The endpoints are used as they are, so a pipe shorter than a foot, or off whole
+            // feet, still gives its own axis.
+            XYZ pt1 = a1;
             XYZ a2 = p1.Curve.GetEndPoint(1);
-            XYZ pt2 = new XYZ(Math.Round(a2.X), Math.Round(a2.Y), Math.Round(a2.Z));
+            XYZ pt2 = a2;
             XYZ b1 = p2.Curve.GetEndPoint(0);
-            XYZ pt3 = new XYZ(Math.Round(b1.X), Math.Round(b1.Y), Math.Round(b1.Z));
+            XYZ pt3 = b1;
             XYZ b2 = p2.Curve.GetEndPoint(1);
-            XYZ pt4 = new XYZ(Math.Round(b2.X), Math.Round(b2.Y), Math.Round(b2.Z));
-            // If rounding makes both ends of a pipe equal, get_Bound throws, because the line
-            // would be shorter than the allowed tolerance.
+            XYZ pt4 = b2;
             Line l1 = Line.get_Bound(pt1, pt2);
             Line l2 = Line.get_Bound(pt3, pt4);
             l1.MakeUnbound();
@@ -577,7 +585,7 @@ namespace MelmeTra.MileTec
 
             Family _family = null;
             FamilySymbol _familySymbol = null;
-            string fimaliyName = "PVC-U-S 型存水弯- 承插 - 排水";
+            string fimaliyName = "PVC-U-S 型存水弯 - 承插 - 排水";
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             IList<Element> collecotrtype = collector.OfClass(typeof(Family)).ToElements();
             foreach (Element e in collecotrtype)

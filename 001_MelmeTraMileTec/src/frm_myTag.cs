@@ -396,8 +396,7 @@ namespace MelmeTra.MileTec
         /// <summary>
         /// Resolves a "Family:Type" entry back to a tag symbol of the selected run type. Only the
         /// type-name part is compared, so types with the same name in different families match the
-        /// first one found. If nothing matches, the last symbol examined is returned, or null when
-        /// the category has no tag types.
+        /// first one found. If nothing matches, it throws, and button1_Click shows the message.
         /// </summary>
         private FamilySymbol getType(string typename)
         {
@@ -434,12 +433,16 @@ namespace MelmeTra.MileTec
             {
                 foreach (Element element in elems)
                 {
-                    symbol = element as FamilySymbol;
-                    if (symbol.Name.Equals(str))
+                    if (element.Name.Equals(str))
                     {
+                        symbol = element as FamilySymbol;
                         break;
                     }
                 }
+            }
+            if (symbol == null)
+            {
+                throw new ArgumentException("标记类型不存在：" + typename);
             }
             return symbol;
         }

@@ -18,8 +18,14 @@ namespace MelmeTra.Tests.Revit
         {
             Run run = Run.Command(Model, "Length", "0,0\n10,0\n10,5\n\n");
             Assert.Equal(Result.Succeeded, run.Result);
-            Assert.Equal("路径长度为：" + (3048 + 1524), run.Messages[0]);
-            Assert.Equal("2", run.Messages.Last());
+            Assert.Equal(new[] { "路径长度为：" + (3048 + 1524) }, run.Messages);
+            Assert.Empty(run.All<DetailCurve>());
+
+            // Esc at the first pick ends it; a line that can't be drawn (the same point twice) is reported, the path so far still measured and removed.
+            Assert.Equal(new[] { "路径长度为：0" }, Run.Command(Model, "Length", "\n5,5\n").Messages);
+            run = Run.Command(Model, "Length", "0,0\n10,0\n10,0\n");
+            Assert.Equal(Result.Succeeded, run.Result);
+            Assert.Equal(new[] { "Curve length is too small for Revit's tolerance.", "路径长度为：3048" }, run.Messages);
             Assert.Empty(run.All<DetailCurve>());
         }
 

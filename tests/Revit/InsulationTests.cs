@@ -30,7 +30,7 @@ namespace MelmeTra.Tests.Revit
         static string Model(string selection, params double[] diameters) =>
             "<Model activeView=\"2\" selection=\"" + selection + "\"><Level id=\"1\" name=\"L1\" /><ViewPlan id=\"2\" level=\"1\" />" +
             "<PipeInsulationType id=\"3\" name=\"橡塑\" /><PipeInsulationType id=\"4\" name=\"玻璃棉\" />" +
-            "<FamilyInstance id=\"5\" category=\"OST_PipeFitting\" level=\"1\" point=\"10,0,9\" />" +
+            "<FamilyInstance id=\"5\" category=\"OST_PipeFitting\" level=\"1\" point=\"10,0,9\" /><Wall id=\"9\" start=\"0,-5,0\" end=\"10,-5,0\" />" +
             string.Concat(diameters.Select((d, i) => $"<Pipe id=\"{6 + i}\" level=\"1\" start=\"0,{i},9\" end=\"10,{i},9\" diameter=\"{d}\" />")) + "</Model>";
 
         static Action<System.Windows.Forms.Form> Answer(string district, string thickness = "40") => form =>
@@ -52,7 +52,8 @@ namespace MelmeTra.Tests.Revit
             Assert.Equal(Result.Cancelled, cancelled.Result);
             Assert.Empty(cancelled.All<PipeInsulation>());
 
-            Run run = Run.Command(Model("6 7 5", 25, 100), "RmeAddInsulationCommand", "", Answer("I类地区"));
+            // A wall in the selection is left alone.
+            Run run = Run.Command(Model("6 9 7 5", 25, 100), "RmeAddInsulationCommand", "", Answer("I类地区"));
             Assert.Equal(new double[] { 40, 20, 30 }, Thicknesses(run));
             Assert.All(run.All<PipeInsulation>(), i => Assert.Equal(4, i.GetTypeId().IntegerValue));
 
@@ -62,6 +63,11 @@ namespace MelmeTra.Tests.Revit
             Run empty = Run.Command(Model("", 25), "RmeAddInsulationCommand", "", Answer("I类地区"));
             Assert.Contains("没有选择任何对象.", empty.Output);
             Assert.Empty(empty.All<PipeInsulation>());
+
+            Run noType = Run.Command(Model("6", 25).Replace("<PipeInsulationType id=\"3\" name=\"橡塑\" /><PipeInsulationType id=\"4\" name=\"玻璃棉\" />", ""),
+                "RmeAddInsulationCommand", "", Answer("I类地区"));
+            Assert.Equal(Result.Failed, noType.Result);
+            Assert.Equal(new[] { "找不到管道保温类型：" }, noType.Messages);
         }
 
         [Theory]

@@ -72,9 +72,18 @@ namespace MelmeTra.Tests.Revit
             Assert.Equal(Sorted((from x in new[] { 500, 2500, 4500 } from y in new[] { 1500, 3500 } select "FamilyInstance@" + x + "," + y + ",2800").ToArray()), Made(run, 9));
 
             Assert.Empty(Run.Command(model, "RmeSetSprinklers", "6\n", f => User.Press(f, "button2")).All<FamilyInstance>());
+            run = Run.Command(model, "RmeSetSprinklers", "6\n", Ok("txtDis", "500", "txtHi", "2800", "txtDisPo", "0"));
+            Assert.Equal(new[] { "请选择一个房间", "喷头间距必须大于0" }, run.Messages);
             run = Run.Command(model, "RmeSetSprinklers", "7\n");
-            Assert.Equal(new[] { "请选择一个房间", "操作有误请从新运行命令" }, run.Messages);
+            Assert.Equal(Result.Cancelled, run.Result);
+            Assert.Equal(new[] { "请选择一个房间", "没有选择房间" }, run.Messages);
             Assert.Empty(run.All<FamilyInstance>());
+
+            // A room over 100 ft long is filled to its end; a head already placed, listed before the type, is not taken for the type.
+            model = Start.Replace("<FamilySymbol id='5'", "<FamilyInstance id='10' type='55' point='-50,-50,0'/><FamilySymbol id='55'") +
+                "<Room id='6' point='9,6,0' min='0,0,0' max='" + Ft(50000) + "," + Ft(4000) + "," + Ft(3000) + "'/></Model>";
+            run = Run.Command(model, "RmeSetSprinklers", "6\n", Ok("txtDis", "500", "txtHi", "2800", "txtDisPo", "10000"));
+            Assert.Equal(Sorted(new[] { 500, 10500, 20500, 30500, 40500 }.Select(x => "FamilyInstance@" + x + ",3500,2800").ToArray()), Made(run, 55));
         }
 
         static Run Connect(string model, string typed, Action<Form> answer) => Run.Command(model, "ConnctorTo_OffSet", typed, answer);
@@ -84,7 +93,10 @@ namespace MelmeTra.Tests.Revit
         {
             // A row along x, 3000 apart; the side point above it at x 4572. Risers 300 (elbows at 3100), branches 500.
             Run run = Connect(Heads(6000, 0, 0, 0, 9000, 0, 3000, 0), "-1,-1\n31,1\n15,5\n", Ok());
-            Assert.Equal("0,0>0,500:25 0,500>3000,500:25 3000,0>3000,500:25 3000,500>4572,500:32 4572,500>6000,500:32 6000,0>6000,500:25 6000,500>9000,500:25 9000,0>9000,500:25", Pipes(run, 3100));
+            const string row = "0,0>0,500:25 0,500>3000,500:25 3000,0>3000,500:25 3000,500>4572,500:32 4572,500>6000,500:32 6000,0>6000,500:25 6000,500>9000,500:25 9000,0>9000,500:25";
+            Assert.Equal(row, Pipes(run, 3100));
+            // Heads selected before the command and boxed too are piped once.
+            Assert.Equal(row, Pipes(Connect(Heads(6000, 0, 0, 0, 9000, 0, 3000, 0).Replace("<Model activeView='2'", "<Model activeView='2' selection='11 12'"), "-1,-1\n31,1\n15,5\n", Ok()), 3100));
             Assert.Equal("Elbow@0,0,3100 Elbow@0,500,3100 Elbow@3000,0,3100 Elbow@6000,0,3100 Elbow@9000,0,3100 Elbow@9000,500,3100 " +
                 "Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Tee@3000,500,3100 Tee@6000,500,3100", Made(run, 14));
             AllConnected(run);
@@ -99,6 +111,13 @@ namespace MelmeTra.Tests.Revit
 
             run = Connect(Heads(0, 0, 3000, 0), "50,50\n60,60\n15,5\n", Ok());
             Assert.Equal(new[] { "没有选中对象" }, run.Messages);
+            Assert.Empty(run.All<Pipe>());
+
+            // A diameter table too short for the row picked one by one stops the layout: it fails and keeps nothing.
+            File.WriteAllText(Table, "<PIPEDIAMETER><Row heads='1' diameter='25'/></PIPEDIAMETER>");
+            run = Connect(Heads(6000, 0, 0, 0, 9000, 0, 3000, 0), "11 12 13 14\n15,5\n", f => { User.Find<RadioButton>(f, "radioButton2").Checked = true; User.Press(f, "button1"); });
+            Assert.Equal(Result.Failed, run.Result);
+            Assert.Contains("Result: Failed (", run.Output);
             Assert.Empty(run.All<Pipe>());
         }
 
@@ -130,6 +149,14 @@ namespace MelmeTra.Tests.Revit
             AllConnected(run);
         }
 
+        [Fact]
+        public void RmeTestCommand_fails_and_keeps_nothing_when_a_step_throws()
+        {
+            Run run = Run.Command(Start.Replace("<FamilySymbol id='5' family='4'/>", "") + "</Model>", "RmeTestCommand", "4\n");
+            Assert.Equal(Result.Failed, run.Result);
+            Assert.Equal("", Made(run, 9));
+        }
+
         /// <summary>A basin at (20, y, 3) ft, its outlet at its point, and a drain 100 at z 0.</summary>
         static string Basin(double y, string drain, string more = "") =>
             "<Model activeView='2'><Level id='1' elevation='0'/><ViewPlan id='2' level='1'/><PipeType id='3' diameter='50'/>" +
@@ -156,6 +183,23 @@ namespace MelmeTra.Tests.Revit
             XElement trap = XElement.Load(Path.Combine(Bin, TrapName + ".rfa"));
             trap.Add(new XAttribute("id", 8), new XAttribute("name", TrapName));
             AssertTrap(Run.Command(Basin(y, drain, trap + "<FamilySymbol id='9' family='8'/>"), "S_Trap_place", "6\n7\n").Model, y);
+        }
+
+        [Fact]
+        public void S_Trap_place_joins_a_fixture_low_over_the_drain_and_reports_Esc()
+        {
+            XElement trap = XElement.Load(Path.Combine(Bin, TrapName + ".rfa"));
+            trap.Add(new XAttribute("id", 8), new XAttribute("name", TrapName));
+            string model = Basin(0.5, "start='0,0,0' end='20,0,0'", trap + "<FamilySymbol id='9' family='8'/>").Replace("point='20,0.5,3'", "point='20,0.5,2'");
+            Run run = Run.Command(model, "S_Trap_place", "6\n7\n");
+            Assert.Equal(Result.Succeeded, run.Result);
+            Assert.Contains("Elbow@6096,0,0", Made(run, 9));
+            Assert.All(run.All<FamilyInstance>().Single(f => f.Symbol?.Family.Name == TrapName).MEPModel.ConnectorManager.Connectors, c => Assert.True(c.IsConnected));
+
+            run = Run.Command(model, "S_Trap_place", "\n");
+            Assert.Equal(Result.Failed, run.Result);
+            Assert.Contains("Result: Failed (The user aborted the pick operation.)", run.Output);
+            Assert.DoesNotContain("left open", run.Output);
         }
 
         /// <summary>S_Trap_place cuts its folder out of its path at the last '\': the add-in must be loaded through such

@@ -94,6 +94,15 @@ namespace MelmeTra.Tests.Revit
             Assert.Equal(Result.Cancelled, run.Result);
             Assert.Equal(new[] { "标记类型、标记间距、最小管道上路的值不能为空！" }, run.Messages);
             Assert.Equal(7, run.All<IndependentTag>().Count());
+
+            // A tag type typed in that the model doesn't have is reported, not replaced by another.
+            run = Run.Command(new Run(run.Folder), Path.Combine(run.Folder, "model.xml"), "RmeTagCommand", "", form =>
+            {
+                Answer("2500", "1200", -1, types => types.Text = "管道标记:编号")(form);
+                User.Press(form, "button2");
+            });
+            Assert.Equal(new[] { "标记类型不存在：管道标记:编号" }, run.Messages);
+            Assert.Equal(7, run.All<IndependentTag>().Count());
         }
     }
 }
