@@ -92,18 +92,19 @@ namespace MelmeTra.Tests.Revit
         public void ConnctorTo_OffSet_pipes_a_boxed_row_and_a_diagonal_row_picked_one_by_one()
         {
             // A row along x, 3000 apart; the side point above it at x 4572. Risers 300 (elbows at 3100), branches 500.
-            Run run = Connect(Heads(6000, 0, 0, 0, 9000, 0, 3000, 0), "-1,-1\n31,1\n15,5\n", Ok());
+            string heads = Heads(6000, 0, 0, 0, 9000, 0, 3000, 0);
+            Action<Form> oneByOne = f => { User.Find<RadioButton>(f, "radioButton2").Checked = true; User.Press(f, "button1"); };
+            Run run = Connect(heads, "-1,-1\n31,1\n15,5\n", Ok());
             const string row = "0,0>0,500:25 0,500>3000,500:25 3000,0>3000,500:25 3000,500>4572,500:32 4572,500>6000,500:32 6000,0>6000,500:25 6000,500>9000,500:25 9000,0>9000,500:25";
             Assert.Equal(row, Pipes(run, 3100));
             // Heads selected before the command and boxed too are piped once.
-            Assert.Equal(row, Pipes(Connect(Heads(6000, 0, 0, 0, 9000, 0, 3000, 0).Replace("<Model activeView='2'", "<Model activeView='2' selection='11 12'"), "-1,-1\n31,1\n15,5\n", Ok()), 3100));
+            Assert.Equal(row, Pipes(Connect(heads.Replace("<Model activeView='2'", "<Model activeView='2' selection='11 12'"), "-1,-1\n31,1\n15,5\n", Ok()), 3100));
             Assert.Equal("Elbow@0,0,3100 Elbow@0,500,3100 Elbow@3000,0,3100 Elbow@6000,0,3100 Elbow@9000,0,3100 Elbow@9000,500,3100 " +
                 "Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Pipe Tee@3000,500,3100 Tee@6000,500,3100", Made(run, 14));
             AllConnected(run);
 
             // Rising 3 in 4, picked out of order; the side point up-left of the middle.
-            run = Connect(Heads(4800, 3600, 0, 0, 7200, 5400, 2400, 1800), "13 11 14 12\n" + Ft(3000) + "," + Ft(3500) + "\n",
-                f => { User.Find<RadioButton>(f, "radioButton2").Checked = true; User.Press(f, "button1"); });
+            run = Connect(Heads(4800, 3600, 0, 0, 7200, 5400, 2400, 1800), "13 11 14 12\n" + Ft(3000) + "," + Ft(3500) + "\n", oneByOne);
             Assert.Equal(new[] { "此功能不能框选必须一个一个的选喷头" }, run.Messages);
             Assert.Equal("-300,400>0,0:25 -300,400>2100,2200:25 2100,2200>2400,1800:25 2100,2200>3300,3100:32 3300,3100>4500,4000:32 4500,4000>4800,3600:25 " +
                 "4500,4000>6900,5800:25 6900,5800>7200,5400:25", Pipes(run, 3100));
@@ -115,7 +116,7 @@ namespace MelmeTra.Tests.Revit
 
             // A diameter table too short for the row picked one by one stops the layout: it fails and keeps nothing.
             File.WriteAllText(Table, "<PIPEDIAMETER><Row heads='1' diameter='25'/></PIPEDIAMETER>");
-            run = Connect(Heads(6000, 0, 0, 0, 9000, 0, 3000, 0), "11 12 13 14\n15,5\n", f => { User.Find<RadioButton>(f, "radioButton2").Checked = true; User.Press(f, "button1"); });
+            run = Connect(heads, "11 12 13 14\n15,5\n", oneByOne);
             Assert.Equal(Result.Failed, run.Result);
             Assert.Contains("Result: Failed (", run.Output);
             Assert.Empty(run.All<Pipe>());
@@ -174,23 +175,27 @@ namespace MelmeTra.Tests.Revit
             Assert.All(trap.MEPModel.ConnectorManager.Connectors, c => Assert.True(c.IsConnected));
         }
 
+        /// <summary>The shipped trap family file as family 8 of the model, with its symbol 9.</summary>
+        static string TrapFamily()
+        {
+            XElement trap = XElement.Load(Path.Combine(Bin, TrapName + ".rfa"));
+            trap.Add(new XAttribute("id", 8), new XAttribute("name", TrapName));
+            return trap + "<FamilySymbol id='9' family='8'/>";
+        }
+
         [Theory]
         [InlineData(-0.5, "start='0,0,0' end='20,0,0'")]
         [InlineData(0.5, "start='20,0,0' end='0,0,0'")]
         [InlineData(-0.5, "start='20,0,0' end='0,0,0'")]
         public void S_Trap_place_turns_the_trap_toward_the_drain_on_either_side(double y, string drain)
         {
-            XElement trap = XElement.Load(Path.Combine(Bin, TrapName + ".rfa"));
-            trap.Add(new XAttribute("id", 8), new XAttribute("name", TrapName));
-            AssertTrap(Run.Command(Basin(y, drain, trap + "<FamilySymbol id='9' family='8'/>"), "S_Trap_place", "6\n7\n").Model, y);
+            AssertTrap(Run.Command(Basin(y, drain, TrapFamily()), "S_Trap_place", "6\n7\n").Model, y);
         }
 
         [Fact]
         public void S_Trap_place_joins_a_fixture_low_over_the_drain_and_reports_Esc()
         {
-            XElement trap = XElement.Load(Path.Combine(Bin, TrapName + ".rfa"));
-            trap.Add(new XAttribute("id", 8), new XAttribute("name", TrapName));
-            string model = Basin(0.5, "start='0,0,0' end='20,0,0'", trap + "<FamilySymbol id='9' family='8'/>").Replace("point='20,0.5,3'", "point='20,0.5,2'");
+            string model = Basin(0.5, "start='0,0,0' end='20,0,0'", TrapFamily()).Replace("point='20,0.5,3'", "point='20,0.5,2'");
             Run run = Run.Command(model, "S_Trap_place", "6\n7\n");
             Assert.Equal(Result.Succeeded, run.Result);
             Assert.Contains("Elbow@6096,0,0", Made(run, 9));
