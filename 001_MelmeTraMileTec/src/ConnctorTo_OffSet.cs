@@ -109,7 +109,7 @@ namespace MelmeTra.MileTec
             uidoc = commandData.Application.ActiveUIDocument;
             doc = commandData.Application.ActiveUIDocument.Document;
             sel = commandData.Application.ActiveUIDocument.Selection;
-            frm_PipePiameter frm_piz = new frm_PipePiameter();
+            frm_PipeDiameter frm_piz = new frm_PipeDiameter();
             ConnctorTo_FrmDlg cft = new ConnctorTo_FrmDlg(commandData);
             cft.ShowDialog();
             if (cft.DialogResult == DialogResult.Cancel)
@@ -130,9 +130,9 @@ namespace MelmeTra.MileTec
                         collector.OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeType));
 
                         IList<Element> pickList;
-                        // Rectangle selection with SelectionFilter1. The picked point that follows
+                        // Rectangle selection with SprinklerSelectionFilter. The picked point that follows
                         // decides which side of the row the offset branches go to.
-                        pickList = sel.PickElementsByRectangle(new SelectionFilter1(), "请框选喷头：");
+                        pickList = sel.PickElementsByRectangle(new SprinklerSelectionFilter(), "请框选喷头：");
                         XYZ pos = uidoc.Selection.PickPoint();
                         // Elements already selected before the command are appended to the
                         // rectangle pick, unless the rectangle already holds them.
@@ -206,7 +206,7 @@ namespace MelmeTra.MileTec
                         // type has that name, SetPipeType returns null and null is passed to every
                         // NewPipe call.
                         typename = cft.comboBox1.Text;
-                        PipeType selPipeType = SetPipeType(typename);
+                        PipeType selPipeType = GetPipeType(typename);
                         // A Cancel has already ended the command right after the dialog, so only
                         // OK reaches this point.
                         if (cft.DialogResult == DialogResult.Cancel)
@@ -727,7 +727,7 @@ namespace MelmeTra.MileTec
                         collector.OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeType));
                         IList<Reference> pickList2;
                         pickList2 = sel.PickObjects(Autodesk.Revit.UI.Selection.ObjectType.Element,
-                            new SelectionFilter1(), "选择喷头");
+                            new SprinklerSelectionFilter(), "选择喷头");
                         XYZ pos = uidoc.Selection.PickPoint();
                         List<Element> Ls = new List<Element>();
                         foreach (Reference c in pickList2)
@@ -803,7 +803,7 @@ namespace MelmeTra.MileTec
                         //启动一个事务
                         trans.Start();
                         typename = cft.comboBox1.Text;
-                        PipeType selPipeType = SetPipeType(typename);
+                        PipeType selPipeType = GetPipeType(typename);
                         if (cft.DialogResult == DialogResult.Cancel)
                         {
                             cft.Close();
@@ -1398,7 +1398,7 @@ namespace MelmeTra.MileTec
         /// </summary>
         /// <param name="typename"></param>
         /// <returns></returns>
-        private PipeType SetPipeType(string typename)
+        private PipeType GetPipeType(string typename)
         {
             // Returns the first pipe type whose name matches exactly, or null when none does.
             // Callers pass the result straight to NewPipe.

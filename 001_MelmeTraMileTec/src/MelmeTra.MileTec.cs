@@ -82,7 +82,7 @@ namespace MelmeTra.MileTec
                     // The top is the level elevation plus the entered height in meters converted
                     // to feet, the internal unit. With a level at 10 ft, 3 m gives about 10 + 3 ×
                     // 3.2808 = 19.84 ft.
-                    myBox.Max = new XYZ(X_max, Y_max, Convert.ToDouble(buildLevel.Elevation) + MelmeTra.RvtCommon.ProjectConst.Meter2Foot * Convert.ToDouble(frm1.HightVal));
+                    myBox.Max = new XYZ(X_max, Y_max, Convert.ToDouble(buildLevel.Elevation) + MelmeTra.RvtCommon.ProjectConst.Meter2Foot * Convert.ToDouble(frm1.HeightVal));
                     // The box floor sits at the elevation of the active view's level, so the
                     // active view needs an associated level.
                     myBox.Min = new XYZ(X_min, Y_min, Convert.ToDouble(buildLevel.Elevation));// buildLevel.Elevation= 建筑基面标高

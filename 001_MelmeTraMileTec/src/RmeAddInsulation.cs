@@ -27,7 +27,7 @@ namespace MelmeTra.MileTec
             get { return m_Thickness; }
             set { m_Thickness = value; }
         }
-        public string SetInsulationType
+        public string InsulationTypeName
         {
             get { return InsulationType; }
             set { InsulationType = value; }

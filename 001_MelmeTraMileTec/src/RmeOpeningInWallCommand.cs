@@ -25,7 +25,7 @@ namespace MelmeTra.MileTec
                     {
                         // Runs only when the settings dialog was confirmed; the flag tells whether
                         // the monitor setting actually changed.
-                        RmeOpeningSetWnd.NotififyToUpdaterIfMonitorSettingHasChangedByUser(commandData.Application.ActiveUIDocument.Document, rmeOpeningSet.MonitorSettingChanged);
+                        RmeOpeningSetWnd.NotifyToUpdaterIfMonitorSettingHasChangedByUser(commandData.Application.ActiveUIDocument.Document, rmeOpeningSet.MonitorSettingChanged);
                     }
                     // The settings path never cuts openings, so it reports success even when the
                     // settings dialog is cancelled.

@@ -347,7 +347,7 @@ namespace MelmeTra.MileTec
         /// in the updater, and the name is then replaced with the updater's marker value. The
         /// rename happens only when an updater exists; otherwise an empty transaction is committed.
         /// </summary>
-        public static void NotififyToUpdaterIfMonitorSettingHasChangedByUser(Document document, bool isChanged)
+        public static void NotifyToUpdaterIfMonitorSettingHasChangedByUser(Document document, bool isChanged)
         {
             if (null != document)
             {

@@ -68,7 +68,7 @@ namespace MelmeTra.MileTec
                     // Loading a family changes the document, so it has to happen inside this open
                     // transaction. The result may be null when the dialog is cancelled or nothing
                     // loads.
-                    fs1 = LoadPTrapFamilySymbol(uiApp);
+                    fs1 = LoadSTrapFamilySymbol(uiApp);
                 }
                 trans.Commit();
                 trans1 = new Autodesk.Revit.DB.Transaction(Doc, "sss");
@@ -578,7 +578,7 @@ namespace MelmeTra.MileTec
         /// for an .rfa file. Returns the family's first symbol, or null when nothing is found or
         /// loaded.
         /// </summary>
-        private FamilySymbol LoadPTrapFamilySymbol(Autodesk.Revit.UI.UIApplication application)
+        private FamilySymbol LoadSTrapFamilySymbol(Autodesk.Revit.UI.UIApplication application)
         {
 
             Document doc = application.ActiveUIDocument.Document;

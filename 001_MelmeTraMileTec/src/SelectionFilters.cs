@@ -5,7 +5,7 @@ using Autodesk.Revit.UI.Selection;
 namespace MelmeTra.MileTec
 {
     /// <summary>Lets only sprinkler heads (family instances of the sprinkler category) be picked.</summary>
-    public class SelectionFilter1 : ISelectionFilter
+    public class SprinklerSelectionFilter : ISelectionFilter
     {
         public bool AllowElement(Element element)
         {

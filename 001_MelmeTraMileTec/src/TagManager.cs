@@ -31,7 +31,7 @@ namespace MelmeTra.MileTec
         public double SmallLength { get; set; }
 
         /// <summary>标记族类型</summary>
-        public FamilySymbol setTagFamilySymbol { get; set; }
+        public FamilySymbol TagFamilySymbol { get; set; }
 
         /// <summary>
         /// Tags the runs; needs an open transaction. Returns the number of tags placed.
@@ -59,9 +59,9 @@ namespace MelmeTra.MileTec
                 for (int i = 0; i < n; i++)
                 {
                     IndependentTag tag = doc.Create.NewTag(view, run, false, TagMode.TM_ADDBY_CATEGORY, TagOrientation.Horizontal, curve.Evaluate((i + 0.5) / n, true));
-                    if (this.setTagFamilySymbol != null)
+                    if (this.TagFamilySymbol != null)
                     {
-                        tag.ChangeTypeId(this.setTagFamilySymbol.Id);
+                        tag.ChangeTypeId(this.TagFamilySymbol.Id);
                     }
                     count++;
                 }

@@ -22,13 +22,13 @@ using MelmeTra.RvtCommon.core;
 namespace MelmeTra.MileTec
 {
     /// <summary>
-    /// Covers Wrie and Conduit as well, which IsMEPCurve does not accept as MEP curves.
+    /// Covers Wire and Conduit as well, which IsMEPCurve does not accept as MEP curves.
     /// </summary>
     public enum TagType
     {
         Duct,
         Pipe,
-        Wrie,
+        Wire,
         Conduit,
         CableTray,
     };

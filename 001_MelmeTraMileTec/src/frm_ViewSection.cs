@@ -12,14 +12,14 @@ namespace MelmeTra.MileTec
     {
         private IContainer components = null;
         private Label label1;
-        private TextBox txtHight;
+        private TextBox txtHeight;
         private Label label2;
         private Button button1;
         private Button button2;
 
-        public string HightVal
+        public string HeightVal
         {
-            get { return this.txtHight.Text; }
+            get { return this.txtHeight.Text; }
         }
 
         public frm_ViewSection()
@@ -39,7 +39,7 @@ namespace MelmeTra.MileTec
         private void InitializeComponent()
         {
             this.label1 = new Label();
-            this.txtHight = new TextBox();
+            this.txtHeight = new TextBox();
             this.label2 = new Label();
             this.button1 = new Button();
             this.button2 = new Button();
@@ -48,11 +48,11 @@ namespace MelmeTra.MileTec
             this.label1.Location = new Point(12, 0x12);
             this.label1.Name = "label1";
             this.label1.Text = "剖切高度：";
-            this.txtHight.Location = new Point(0x57, 15);
-            this.txtHight.Name = "txtHight";
-            this.txtHight.Size = new Size(100, 0x15);
-            this.txtHight.TabIndex = 0;
-            this.txtHight.Text = "3";
+            this.txtHeight.Location = new Point(0x57, 15);
+            this.txtHeight.Name = "txtHeight";
+            this.txtHeight.Size = new Size(100, 0x15);
+            this.txtHeight.TabIndex = 0;
+            this.txtHeight.Text = "3";
             this.label2.AutoSize = true;
             this.label2.Location = new Point(0xc1, 0x12);
             this.label2.Name = "label2";
@@ -77,7 +77,7 @@ namespace MelmeTra.MileTec
             base.Controls.Add(this.button2);
             base.Controls.Add(this.button1);
             base.Controls.Add(this.label2);
-            base.Controls.Add(this.txtHight);
+            base.Controls.Add(this.txtHeight);
             base.Controls.Add(this.label1);
             base.FormBorderStyle = FormBorderStyle.FixedDialog;
             base.MaximizeBox = false;

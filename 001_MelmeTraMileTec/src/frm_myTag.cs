@@ -256,14 +256,14 @@ namespace MelmeTra.MileTec
                     }
                     else if (this.rbtn_wire.Checked)
                     {
-                        this.m_tagManager.TagType = TagType.Wrie;
+                        this.m_tagManager.TagType = TagType.Wire;
                         this.cls.IniWriteValue("TagConfig", "wiretagtype", this.comTagType.Text);
                     }
                     // The per-type key is written before these parses. Non-numeric text therefore
                     // still saves the tag choice, and the dialog stays open with the error shown.
                     this.m_tagManager.TagSpace = Convert.ToDouble(this.txt_space.Text);
                     this.m_tagManager.SmallLength = Convert.ToDouble(this.txtSmall.Text);
-                    this.m_tagManager.setTagFamilySymbol = this.getType(this.comTagType.Text);
+                    this.m_tagManager.TagFamilySymbol = this.getType(this.comTagType.Text);
                     // Small and Space are stored only after all values are parsed and the symbol
                     // is resolved.
                     this.cls.IniWriteValue("TagConfig", "Small", this.txtSmall.Text);

@@ -50,7 +50,7 @@ namespace MelmeTra.Tests.Revit
         [Fact]
         public void RmeViewSection_makes_an_active_3D_view_boxed_from_the_level_up_the_height()
         {
-            Run run = Run.Command(Model, "RmeViewSection", "20,10\n5,2\n", f => { User.Type(f, "txtHight", "3"); User.Press(f, "button1"); });
+            Run run = Run.Command(Model, "RmeViewSection", "20,10\n5,2\n", f => { User.Type(f, "txtHeight", "3"); User.Press(f, "button1"); });
             View3D view = run.All<View3D>().Single();
             Assert.Equal(view.Id, run.Model.ActiveView.Id);
             Assert.True(view.SectionBox.Min.IsAlmostEqualTo(new XYZ(5, 2, 3000 / 304.8)));

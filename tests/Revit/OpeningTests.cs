@@ -174,7 +174,7 @@ namespace MelmeTra.Tests.Revit
             {
                 Change(d, x => ElementTransformUtils.MoveElement(x, new ElementId(22), new XYZ(0.1, 0, 0)));
                 Assert.Equal("11:手绘", Records(d));
-                // As RmeOpeningSetWnd: the new flags to the updater, then NotififyToUpdaterIfMonitorSettingHasChangedByUser.
+                // As RmeOpeningSetWnd: the new flags to the updater, then NotifyToUpdaterIfMonitorSettingHasChangedByUser.
                 u.OpeningMonitorSetting = new RmeOpeningMonitorSetting();
                 Change(d, x => { u.ProjectInfoName = x.ProjectInformation.Name; x.ProjectInformation.Name = u.NotifyMonitorSettingChangedByUser; });
                 Assert.Equal("P", d.ProjectInformation.Name);

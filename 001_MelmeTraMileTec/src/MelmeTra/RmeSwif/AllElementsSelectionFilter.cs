@@ -7,7 +7,7 @@ namespace MelmeTra.RmeSwif
     /// <summary>
     /// Accepts every element and every reference, so a pick using this filter is never narrowed.
     /// </summary>
-    class SelectionFilter2 :ISelectionFilter
+    class AllElementsSelectionFilter : ISelectionFilter
     {
         public bool AllowElement(Element element)
         {

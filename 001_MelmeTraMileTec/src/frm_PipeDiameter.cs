@@ -10,12 +10,12 @@ namespace MelmeTra.MileTec
     /// 管径配置表: the pipe diameter (mm) for the number of heads a main serves, one row per count,
     /// read from PipeDiameter.xml in the add-in's settings folder.
     /// </summary>
-    public class frm_PipePiameter : Form
+    public class frm_PipeDiameter : Form
     {
         private IContainer components = null;
         public DataGridView dataGridView2;
 
-        public frm_PipePiameter()
+        public frm_PipeDiameter()
         {
             this.InitializeComponent();
         }
@@ -61,7 +61,7 @@ namespace MelmeTra.MileTec
             base.AutoScaleMode = AutoScaleMode.Font;
             base.ClientSize = new Size(0xf0, 0xd2);
             base.Controls.Add(this.dataGridView2);
-            base.Name = "frm_PipePiameter";
+            base.Name = "frm_PipeDiameter";
             this.Text = "管径配置表";
             ((ISupportInitialize)this.dataGridView2).EndInit();
             base.ResumeLayout(false);
