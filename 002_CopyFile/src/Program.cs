@@ -20,14 +20,14 @@ namespace CopyFile
                 // library path below.
                 currentPath = currentPath.Remove(currentPath.LastIndexOf("\\"));
 
-                string allUserAddinPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                allUserAddinPath += @"\DJTY\Revit MEP AddIn MelmeTra_2014\";
+                string templateFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                templateFolder += @"\DJTY\Revit MEP AddIn MelmeTra_2014\";
 
-                string tempAddinPath = allUserAddinPath + @"\RevitMEPSwift.addin";
+                string tempAddinPath = templateFolder + @"\RevitMEPSwift.addin";
 
                 // Indexing [0] throws when no product is installed, so that case reaches the catch
                 // before the manifest is read.
-                var revitProducts = RevitProductUtility.GetAllInstalledRevitProducts()[ 0];
+                var firstProduct = RevitProductUtility.GetAllInstalledRevitProducts()[ 0];
                 RevitAddInManifest addInManifest = AddInManifestUtility.GetRevitAddInManifest(tempAddinPath);
 
                 foreach (RevitAddInCommand addInCommand in addInManifest.AddInCommands)
@@ -45,15 +45,15 @@ namespace CopyFile
                 
 
 
-                foreach (RevitProduct addInManifestFile in RevitProductUtility.GetAllInstalledRevitProducts())
+                foreach (RevitProduct revitProduct in RevitProductUtility.GetAllInstalledRevitProducts())
                 {
-                    string s = addInManifestFile.AllUsersAddInFolder;
+                    string destFolderPath = revitProduct.AllUsersAddInFolder;
 
                     // Only 2014 editions receive the manifest. File.Copy without overwrite throws
                     // if the target file already exists, which stops the loop and goes to the
                     // catch.
-                    if(addInManifestFile.Version == RevitVersion.Revit2014)
-                        File.Copy(tempAddinPath, s + @"\RevitMEPSwift.addin");
+                    if(revitProduct.Version == RevitVersion.Revit2014)
+                        File.Copy(tempAddinPath, destFolderPath + @"\RevitMEPSwift.addin");
                 }
             }
             catch (Exception ex)

@@ -9,8 +9,6 @@ namespace Delete
         static void Main(string[] args)
         {
 
-            string windir = Environment.SystemDirectory;
-
             foreach (Autodesk.RevitAddIns.RevitProduct p in Autodesk.RevitAddIns.RevitProductUtility.GetAllInstalledRevitProducts())
             {
                 string usefulDirectoryPath = p.AllUsersAddInFolder;

@@ -12,10 +12,10 @@ namespace UnInstaller
             try
             {
                 var allInstalledProducts = RevitProductUtility.GetAllInstalledRevitProducts();//获取已安装的所有Revit产品
-                foreach (RevitProduct i in allInstalledProducts)//遍历所有已安装的Revit产品
+                foreach (RevitProduct product in allInstalledProducts)//遍历所有已安装的Revit产品
                 {
-                    string targetRevitFolder = i.AllUsersAddInFolder;
-                    if (i.Version == RevitVersion.Revit2020)
+                    string targetRevitFolder = product.AllUsersAddInFolder;
+                    if (product.Version == RevitVersion.Revit2020)
                     {
                         // File.Delete raises no error when a manifest is already gone, so running
                         // this twice is harmless; a missing folder still throws.

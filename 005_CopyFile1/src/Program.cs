@@ -24,28 +24,26 @@ namespace CopyFile_1
 
                 source += "\\FENVIRIX\\Revit MEP AddIn MelmeTra_2014\\";
 
-                string templeteAddin = source + "\\RevitRACSwift.addin";                   //.addin位置
+                string templateAddin = source + "\\RevitRACSwift.addin";                   //.addin位置
 
                 // Indexing [0] throws if no products are installed, which lands in the catch
                 // below.
                 RevitProduct revitSoftware = RevitProductUtility.GetAllInstalledRevitProducts()[0];
-                RevitAddInManifest Manifest = AddInManifestUtility.GetRevitAddInManifest(templeteAddin);
+                RevitAddInManifest manifest = AddInManifestUtility.GetRevitAddInManifest(templateAddin);
 
-                foreach (RevitAddInCommand command in Manifest.AddInCommands)
+                foreach (RevitAddInCommand command in manifest.AddInCommands)
                 {
-                    RevitAddInItem importItem = command;
-                    importItem.Assembly = strDllFilePath + "\\MelmeTra.RacSwift.dll";
+                    command.Assembly = strDllFilePath + "\\MelmeTra.RacSwift.dll";
                 }
 
-                foreach (RevitAddInApplication revitApp in Manifest.AddInApplications)
+                foreach (RevitAddInApplication revitApp in manifest.AddInApplications)
                 {
-                    RevitAddInItem revitAppItem = revitApp;
-                    revitAppItem.Assembly = strDllFilePath + "\\MelmeTra.RacSwift.dll";
+                    revitApp.Assembly = strDllFilePath + "\\MelmeTra.RacSwift.dll";
                 }
 
                 // Saving writes the new assembly paths into the template before copying, so every
                 // copy carries them.
-                Manifest.Save();
+                manifest.Save();
 
                 foreach (RevitProduct revit in RevitProductUtility.GetAllInstalledRevitProducts())
                 {
@@ -54,7 +52,7 @@ namespace CopyFile_1
                     {
                         // Without an overwrite flag, File.Copy throws if the manifest already
                         // exists; the catch then ends the loop, so later editions get no copy.
-                        File.Copy(templeteAddin, destFolderPath + "\\RevitRACSwift.addin");
+                        File.Copy(templateAddin, destFolderPath + "\\RevitRACSwift.addin");
                     }
                 }
 
