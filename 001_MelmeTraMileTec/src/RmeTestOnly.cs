@@ -46,15 +46,15 @@ namespace MelmeTra.MileTec
             _application = commandData.Application.Application;
             _document = commandData.Application.ActiveUIDocument.Document;
 
-            Autodesk.Revit.UI.TaskDialog mainDialog2 = new Autodesk.Revit.UI.TaskDialog("Link");
-                mainDialog2.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink1, "弯头");
-                mainDialog2.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink2, "T型三通");
-                mainDialog2.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink3, "四通");
-                mainDialog2.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink4, "喷淋头连接");
-                mainDialog2.CommonButtons = Autodesk.Revit.UI.TaskDialogCommonButtons.Close;
-                mainDialog2.DefaultButton = Autodesk.Revit.UI.TaskDialogResult.Close;
+            Autodesk.Revit.UI.TaskDialog mainDialog = new Autodesk.Revit.UI.TaskDialog("Link");
+                mainDialog.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink1, "弯头");
+                mainDialog.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink2, "T型三通");
+                mainDialog.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink3, "四通");
+                mainDialog.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink4, "喷淋头连接");
+                mainDialog.CommonButtons = Autodesk.Revit.UI.TaskDialogCommonButtons.Close;
+                mainDialog.DefaultButton = Autodesk.Revit.UI.TaskDialogResult.Close;
 
-            Autodesk.Revit.UI.TaskDialogResult type= mainDialog2.Show();
+            Autodesk.Revit.UI.TaskDialogResult type= mainDialog.Show();
             // Choosing Close leaves the document untouched, and no transaction is opened.
             if (type != Autodesk.Revit.UI.TaskDialogResult.Close)
             {
@@ -112,7 +112,6 @@ namespace MelmeTra.MileTec
                             if (pipeType != null)
                             {
                                 XYZ end = new XYZ(0, 0, 10);
-                                XYZ start = new XYZ(0, 0, 0);
                                 // The pipe runs from the sprinkler connector to (0,0,10), a rise
                                 // of 10 units straight up along Z.
                                 Pipe pipe = revitDoc.Create.NewPipe(end, conn, pipeType);  //新建管道(终点,连接件,　管道类型)
@@ -346,8 +345,7 @@ namespace MelmeTra.MileTec
                         if (RmeDocument.LoadFamily(openFileDialog.FileName, out family))
                         {
                             loadFamily = family;
-                            string name = family.Name;
-                            Autodesk.Revit.UI.TaskDialog.Show("Revit", "族文件已加载. 名字是 " + name);
+                            Autodesk.Revit.UI.TaskDialog.Show("Revit", "族文件已加载. 名字是 " + family.Name);
                         }
                         else
                         {

@@ -50,8 +50,8 @@ namespace MelmeTra.MileTec
                 // If no symbol matches, fs1 is left as the last symbol in the collection. The name
                 // check below then triggers a load. If the document has no symbols at all, fs1 is
                 // null, and the exception that follows is caught as Failed.
-                ICollection<Element> collector1 = collector.OfClass(typeof(FamilySymbol)).ToElements();
-                foreach (Element e in collector1)
+                ICollection<Element> symbols = collector.OfClass(typeof(FamilySymbol)).ToElements();
+                foreach (Element e in symbols)
                 {
                     fs1 = e as FamilySymbol;
                     if (fs1.Category != null && ("PVC-U-S 型存水弯 - 承插 - 排水" == fs1.Family.Name))
@@ -61,8 +61,7 @@ namespace MelmeTra.MileTec
                     }
 
                 }
-                Family family = null;
-                family = fs1.Family;
+                Family family = fs1.Family;
                 if (family.Name != "PVC-U-S 型存水弯 - 承插 - 排水")
                 {
                     // Loading a family changes the document, so it has to happen inside this open
@@ -76,31 +75,27 @@ namespace MelmeTra.MileTec
                 //拾取洁具
 
 
-                Autodesk.Revit.DB.FamilyInstance FIS1 = Doc.GetElement(sel.PickObject(Autodesk.Revit.UI.Selection.ObjectType.Element, new FamilyInsFilter(), "请选择卫浴装置")) as Autodesk.Revit.DB.FamilyInstance;
+                Autodesk.Revit.DB.FamilyInstance fixture = Doc.GetElement(sel.PickObject(Autodesk.Revit.UI.Selection.ObjectType.Element, new FamilyInsFilter(), "请选择卫浴装置")) as Autodesk.Revit.DB.FamilyInstance;
                 //拾取横管
-                Autodesk.Revit.DB.Plumbing.Pipe b = Doc.GetElement(sel.PickObject(Autodesk.Revit.UI.Selection.ObjectType.Element, new PipeSelectionFilter(), "请选择水平管道")) as Autodesk.Revit.DB.Plumbing.Pipe;
+                Autodesk.Revit.DB.Plumbing.Pipe drain = Doc.GetElement(sel.PickObject(Autodesk.Revit.UI.Selection.ObjectType.Element, new PipeSelectionFilter(), "请选择水平管道")) as Autodesk.Revit.DB.Plumbing.Pipe;
 
-                Autodesk.Revit.DB.Parameter para_guan1 = b.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.RBS_PIPE_DIAMETER_PARAM); //获取直径参数
-                string guan1 = para_guan1.AsValueString(); //获取管道直径值
-                guan1 = guan1.Replace("mm", "");
+                Autodesk.Revit.DB.Parameter diameterParameter = drain.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.RBS_PIPE_DIAMETER_PARAM); //获取直径参数
+                string diameterText = diameterParameter.AsValueString(); //获取管道直径值
+                diameterText = diameterText.Replace("mm", "");
 
-                double r = Convert.ToDouble(guan1);
+                double r = Convert.ToDouble(diameterText);
 
 
-                IList<XYZ> list1 = new List<XYZ>();
-                IList<Connector> list2 = new List<Connector>();
-                ConnectorSetIterator ccnt = FIS1.MEPModel.ConnectorManager.Connectors.ForwardIterator();
+                ConnectorSetIterator ccnt = fixture.MEPModel.ConnectorManager.Connectors.ForwardIterator();
                 while (ccnt.MoveNext())
                 {
                     Connector cct = ccnt.Current as Connector;
-                    list1.Add(cct.Origin);
-                    list2.Add(cct);
                     if (cct.Direction == FlowDirectionType.Out)
                     {
                         connector1 = cct;
                     }
                 }
-                Autodesk.Revit.DB.Plumbing.Pipe pip1 = create_straightPipe(guan1, uiApp, FIS1); //创建竖直管
+                Autodesk.Revit.DB.Plumbing.Pipe pip1 = create_straightPipe(diameterText, uiApp, fixture); //创建竖直管
                 IList<XYZ> list3 = new List<XYZ>();
                 IList<Connector> list4 = new List<Connector>();
                 ConnectorSetIterator cst = pip1.ConnectorManager.Connectors.ForwardIterator();
@@ -145,15 +140,14 @@ namespace MelmeTra.MileTec
                 //进行实例与竖直管的旋转
                 trans2 = new Autodesk.Revit.DB.Transaction(Doc, "ks");
                 trans2.Start();
-                Autodesk.Revit.DB.Element e2 = f1;   //创建存水弯族实例
 
                 LocationCurve lc1 = pip1.Location as LocationCurve;  //竖直管定位线
-                LocationCurve lc2 = b.Location as LocationCurve;     //横管定位线
-                Line Xprior = Doc.Application.Create.NewLine(lc2.Curve.GetEndPoint(0), lc2.Curve.GetEndPoint(1), true);   //横管方向向量
+                LocationCurve lc2 = drain.Location as LocationCurve;     //横管定位线
+                Line drainLine = Doc.Application.Create.NewLine(lc2.Curve.GetEndPoint(0), lc2.Curve.GetEndPoint(1), true);   //横管方向向量
                 // AngleTo returns a value in [0, π] and ignores the sign. The direction runs from
                 // the drain's end 0 to its end 1, so reversing how that pipe was drawn changes the
                 // angle from a to π − a. That switches which branch below is taken.
-                double angle1 = (Xprior.Direction).AngleTo(new XYZ(0, 1, 0));     //横管与y轴非零向量的夹角
+                double angle1 = drainLine.Direction.AngleTo(new XYZ(0, 1, 0));     //横管与y轴非零向量的夹角
                 // The midpoint's Y decides which side of the drain the vertical pipe lies on. The
                 // X test compares only the start points of the two pipes.
                 XYZ pm = Util.Midpoint(lc2.Curve.GetEndPoint(0), lc2.Curve.GetEndPoint(1));
@@ -170,15 +164,15 @@ namespace MelmeTra.MileTec
                             // matters because rotations about different axes do not commute.
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));  //先将存水弯族实例相对于y轴负方向旋转90度。
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, angle1);  //目标：在旋转过程中把存水弯较低的那一点作为旋转中心，以此点为旋转点旋转。angle1表示横管相对于y轴非负向量的夹角，相当于是相对于y轴正方向旋转angle1（0，Pi/2）
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));  //先将存水弯族实例相对于y轴负方向旋转90度。
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, angle1);  //目标：在旋转过程中把存水弯较低的那一点作为旋转中心，以此点为旋转点旋转。angle1表示横管相对于y轴非负向量的夹角，相当于是相对于y轴正方向旋转angle1（0，Pi/2）
                         }
                         if (lc1.Curve.GetEndPoint(0).Y > pm.Y)
                         {
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, -(Math.PI - angle1));//angle1表示横管相对于y轴非负向量的夹角，相当于是相对于y轴正方向旋转angle1（0，Pi/2）
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, -(Math.PI - angle1));//angle1表示横管相对于y轴非负向量的夹角，相当于是相对于y轴正方向旋转angle1（0，Pi/2）
 
 
                         }
@@ -189,8 +183,8 @@ namespace MelmeTra.MileTec
                         {
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, -(Math.PI - angle1));//angle1表示横管相对于y轴非负向量的夹角，相当于是相对于y轴正方向旋转angle1（0，Pi/2）
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, -(Math.PI - angle1));//angle1表示横管相对于y轴非负向量的夹角，相当于是相对于y轴正方向旋转angle1（0，Pi/2）
 
 
                         }
@@ -204,8 +198,8 @@ namespace MelmeTra.MileTec
                         {
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, -(Math.PI - angle1));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, -(Math.PI - angle1));
 
 
                         }
@@ -213,8 +207,8 @@ namespace MelmeTra.MileTec
                         {
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, -(angle1));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, -(angle1));
 
 
                         }
@@ -233,16 +227,16 @@ namespace MelmeTra.MileTec
                         {
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, angle1);
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, angle1);
                         }
                         if (lc1.Curve.GetEndPoint(0).Y > pm.Y)
                         {
 
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, -(Math.PI - angle1));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, -(Math.PI - angle1));
 
 
                         }
@@ -250,8 +244,8 @@ namespace MelmeTra.MileTec
                         {
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, -(Math.PI - angle1));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, -(Math.PI - angle1));
                         }
 
 
@@ -263,8 +257,8 @@ namespace MelmeTra.MileTec
                         {
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, (Math.PI - angle1));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, (Math.PI - angle1));
 
 
 
@@ -273,8 +267,8 @@ namespace MelmeTra.MileTec
                         {
                             Line y = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y - 10, pt2.Z));
                             Line z = Doc.Application.Create.NewLineBound(pt2, new XYZ(pt2.X, pt2.Y, pt2.Z - 10));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, y, -(Math.PI * 0.5));
-                            ElementTransformUtils.RotateElement(Doc, e2.Id, z, angle1);
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, y, -(Math.PI * 0.5));
+                            ElementTransformUtils.RotateElement(Doc, f1.Id, z, angle1);
 
 
                         }
@@ -363,7 +357,7 @@ namespace MelmeTra.MileTec
                     connector4.ConnectTo(connector5);
                     IList<XYZ> list21 = new List<XYZ>();
                     IList<Connector> list22 = new List<Connector>();
-                    ConnectorSetIterator ccnt3 = b.ConnectorManager.Connectors.ForwardIterator();
+                    ConnectorSetIterator ccnt3 = drain.ConnectorManager.Connectors.ForwardIterator();
                     while (ccnt3.MoveNext())
                     {
                         Connector cct = ccnt3.Current as Connector;
@@ -382,10 +376,10 @@ namespace MelmeTra.MileTec
 
                 //创建连接弯头代替水平段
 
-                Autodesk.Revit.DB.Plumbing.Pipe p = create_pipe(guan1, uiApp, new XYZ(connector6.Origin.X, connector6.Origin.Y, lc2.Curve.GetEndPoint(0).Z), connector6);
+                Autodesk.Revit.DB.Plumbing.Pipe p = create_pipe(diameterText, uiApp, new XYZ(connector6.Origin.X, connector6.Origin.Y, lc2.Curve.GetEndPoint(0).Z), connector6);
                 // NewElbowFitting needs the two pipe axes to meet. The helper finds the pair of
                 // ends to join from that intersection.
-                ConnectPipesByFitting(uiApp, b, p);
+                ConnectPipesByFitting(uiApp, drain, p);
 
                 trans3.Commit();
 
@@ -412,23 +406,18 @@ namespace MelmeTra.MileTec
         /// </summary>
         /// <param name="ss"></param>
         /// <param name="uiApp"></param>
-        /// <param name="FIS1"></param>
+        /// <param name="fixture"></param>
         /// <returns></returns>
-        public static Autodesk.Revit.DB.Plumbing.Pipe create_straightPipe(string ss, Autodesk.Revit.UI.UIApplication uiApp, Autodesk.Revit.DB.FamilyInstance FIS1)
+        public static Autodesk.Revit.DB.Plumbing.Pipe create_straightPipe(string ss, Autodesk.Revit.UI.UIApplication uiApp, Autodesk.Revit.DB.FamilyInstance fixture)
         {
-            Selection sel = uiApp.ActiveUIDocument.Selection;
             FilteredElementCollector collector = new FilteredElementCollector(uiApp.ActiveUIDocument.Document);
 
 
             Connector connector1 = null;
-            IList<XYZ> list1 = new List<XYZ>();
-            IList<Connector> list2 = new List<Connector>();
-            ConnectorSetIterator ccnt = FIS1.MEPModel.ConnectorManager.Connectors.ForwardIterator();
+            ConnectorSetIterator ccnt = fixture.MEPModel.ConnectorManager.Connectors.ForwardIterator();
             while (ccnt.MoveNext())
             {
                 Connector cct = ccnt.Current as Connector;
-                list1.Add(cct.Origin);
-                list2.Add(cct);
                 // If the fixture has several Out connectors, the last one found is kept. If it has
                 // none, connector1 stays null and NewPipe below throws.
                 if (cct.Direction == FlowDirectionType.Out)
@@ -463,7 +452,6 @@ namespace MelmeTra.MileTec
         public Autodesk.Revit.DB.Plumbing.Pipe create_pipe(string ss, Autodesk.Revit.UI.UIApplication uiApp, XYZ pt, Connector connector1)
         {
 
-            Selection sel = uiApp.ActiveUIDocument.Selection;
             FilteredElementCollector collector = new FilteredElementCollector(uiApp.ActiveUIDocument.Document);
 
 
@@ -487,7 +475,6 @@ namespace MelmeTra.MileTec
         {
             UIDocument uidoc = uiApp.ActiveUIDocument;
             Autodesk.Revit.DB.Document Doc = uiApp.ActiveUIDocument.Document;
-            Selection sel = uiApp.ActiveUIDocument.Selection;
 
 
             IList<XYZ> listpipe1 = new List<XYZ>();
@@ -512,16 +499,12 @@ namespace MelmeTra.MileTec
 
             LocationCurve p1 = pipe1.Location as LocationCurve;
             LocationCurve p2 = pipe2.Location as LocationCurve;
-            XYZ a1 = p1.Curve.GetEndPoint(0);
             // The endpoints are used as they are, so a pipe shorter than a foot, or off whole
             // feet, still gives its own axis.
-            XYZ pt1 = a1;
-            XYZ a2 = p1.Curve.GetEndPoint(1);
-            XYZ pt2 = a2;
-            XYZ b1 = p2.Curve.GetEndPoint(0);
-            XYZ pt3 = b1;
-            XYZ b2 = p2.Curve.GetEndPoint(1);
-            XYZ pt4 = b2;
+            XYZ pt1 = p1.Curve.GetEndPoint(0);
+            XYZ pt2 = p1.Curve.GetEndPoint(1);
+            XYZ pt3 = p2.Curve.GetEndPoint(0);
+            XYZ pt4 = p2.Curve.GetEndPoint(1);
             Line l1 = Line.get_Bound(pt1, pt2);
             Line l2 = Line.get_Bound(pt3, pt4);
             l1.MakeUnbound();
@@ -570,7 +553,7 @@ namespace MelmeTra.MileTec
             // used further.
             if (connector3 != null && connector4 != null)
             {
-                FamilyInstance fit = Doc.Create.NewElbowFitting(connector3, connector4);
+                Doc.Create.NewElbowFitting(connector3, connector4);
             }
         }
         /// <summary>
@@ -585,13 +568,13 @@ namespace MelmeTra.MileTec
 
             Family _family = null;
             FamilySymbol _familySymbol = null;
-            string fimaliyName = "PVC-U-S 型存水弯 - 承插 - 排水";
+            string familyName = "PVC-U-S 型存水弯 - 承插 - 排水";
             FilteredElementCollector collector = new FilteredElementCollector(doc);
-            IList<Element> collecotrtype = collector.OfClass(typeof(Family)).ToElements();
-            foreach (Element e in collecotrtype)
+            IList<Element> familyElements = collector.OfClass(typeof(Family)).ToElements();
+            foreach (Element e in familyElements)
             {
                 Family family = e as Family;
-                if (family != null && family.Name == fimaliyName)
+                if (family != null && family.Name == familyName)
                 {
                     _family = family;
                     break;
@@ -599,16 +582,14 @@ namespace MelmeTra.MileTec
             }
             if (_family == null)
             {
-                Assembly str1 = Assembly.GetExecutingAssembly();   //获取程序集所在的地址
+                Assembly assembly = Assembly.GetExecutingAssembly();   //获取程序集所在的地址
                 // This gives the folder holding the running assembly. The file dialog opens there.
-                string ddll1 = str1.Location.Remove(str1.Location.LastIndexOf("\\"));
-                string str2 = ddll1 + "\\RevitMEPSwift.addin";      //比如说mm.addin中心文件地址
-                string folder = ddll1;
+                string folder = assembly.Location.Remove(assembly.Location.LastIndexOf("\\"));
 
 
                 // The dialog falls back to the C drive root when the assembly folder comes out
                 // empty.
-                if (string.IsNullOrEmpty(folder.ToString()))
+                if (string.IsNullOrEmpty(folder))
                 {
                     folder = "c:\\";
                 }
@@ -627,8 +608,7 @@ namespace MelmeTra.MileTec
                     if (doc.LoadFamily(dialog.FileName, out family))
                     {
                         _family = family;
-                        string rrr = family.Name;
-                        TaskDialog.Show("Revit", "族文件已加载. 名字是 " + rrr);
+                        TaskDialog.Show("Revit", "族文件已加载. 名字是 " + family.Name);
 
 
                     }
