@@ -109,7 +109,7 @@ namespace MelmeTra.MileTec
             uidoc = commandData.Application.ActiveUIDocument;
             doc = commandData.Application.ActiveUIDocument.Document;
             sel = commandData.Application.ActiveUIDocument.Selection;
-            frm_PipeDiameter frm_piz = new frm_PipeDiameter();
+            frm_PipeDiameter frmDiameter = new frm_PipeDiameter();
             ConnctorTo_FrmDlg cft = new ConnctorTo_FrmDlg(commandData);
             cft.ShowDialog();
             if (cft.DialogResult == DialogResult.Cancel)
@@ -126,8 +126,6 @@ namespace MelmeTra.MileTec
                     if (cft.radioButton1.Checked)
                     {
                         //设置管道点型管道类型  
-                        FilteredElementCollector collector = new FilteredElementCollector(doc);
-                        collector.OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeType));
 
                         IList<Element> pickList;
                         // Rectangle selection with SprinklerSelectionFilter. The picked point that follows
@@ -140,16 +138,15 @@ namespace MelmeTra.MileTec
                         {
                             if (e is FamilyInstance && !pickList.Any(p => p.Id.IntegerValue == e.Id.IntegerValue))
                             {
-                                pickList.Add(e as FamilyInstance);
+                                pickList.Add(e);
                             }
                         }
-                        string a = pickList.Count.ToString();
-                        if (a == "0")
+                        int count = pickList.Count;
+                        if (count == 0)
                         {
                             MessageBox.Show("没有选中对象");
                             return Result.Failed;
                         }
-                        int count = Convert.ToInt32(a);
                         Element tempObject = null;
                         // This is a bubble sort that swaps neighbours when the later head has a
                         // smaller X or a larger Y. For a straight row it orders heads left to
@@ -217,19 +214,19 @@ namespace MelmeTra.MileTec
                         else if (cft.DialogResult == DialogResult.OK)
                         {
                             // Loads the diameter table into the grid before its rows are read.
-                            frm_piz.readxml();
-                            for (int i1 = 0; i1 < frm_piz.dataGridView2.Rows.Count; i1++)
+                            frmDiameter.readxml();
+                            for (int i1 = 0; i1 < frmDiameter.dataGridView2.Rows.Count; i1++)
                             {
                                 // Column 1 of the diameter table holds the diameter text that is
                                 // later passed to SetValueString. Each row becomes one entry of
                                 // arr, in grid order.
-                                arr.Add(frm_piz.dataGridView2.Rows[i1].Cells[1].Value.ToString());
+                                arr.Add(frmDiameter.dataGridView2.Rows[i1].Cells[1].Value.ToString());
                             }
                             // The table must be non-empty and hold at least as many rows as the
                             // larger side. Otherwise arr[t - 1] or arr[count - t - 1] could index
                             // past the list.
-                            if (arr.Count == 0 || b > frm_piz.dataGridView2.Rows.Count 
-                                || count - b > frm_piz.dataGridView2.Rows.Count)
+                            if (arr.Count == 0 || b > frmDiameter.dataGridView2.Rows.Count 
+                                || count - b > frmDiameter.dataGridView2.Rows.Count)
                             {
                                 MessageBox.Show("喷头个数与管径配置表哦恩头个数不符");
                                 return Result.Failed;
@@ -252,19 +249,19 @@ namespace MelmeTra.MileTec
                                 }
                             }
                             //获取族中的点  
-                            LocationPoint tempPoint = (fi as Element).Location as LocationPoint;
+                            LocationPoint tempPoint = fi.Location as LocationPoint;
                             XYZ tempXyz = tempPoint.Point;
                             //根据族所在的点，获取新创建的管道起始位置的点  
                             p1 = new XYZ(tempXyz.X, tempXyz.Y, tempXyz.Z + ProjectConst.MilliMeter2Foot
                                * Convert.ToDouble(cft.LengthVal));
                             // This NewPipe overload runs from the point p1 down to the head's
                             // connector, so the riser is attached to the head when it is created.
-                            Pipe newPipe = (Pipe)doc.Create.NewPipe(p1, conn1, selPipeType);
-                            Parameter parskz1 = newPipe.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                            Pipe newPipe = doc.Create.NewPipe(p1, conn1, selPipeType);
+                            Parameter riserDiameter = newPipe.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                             // SetValueString reads "25" in the document's display units for pipe
                             // size. The riser and the offset branch always get this size, whatever
                             // the table says.
-                            parskz1.SetValueString("25");
+                            riserDiameter.SetValueString("25");
 
                             // The row is vertical, so the offset branch runs along X, toward
                             // whichever side of the row the picked point lies on.
@@ -281,10 +278,10 @@ namespace MelmeTra.MileTec
                                         tempXyz.Y, tempXyz.Z + ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.LengthVal));
                                 }
 
-                                pipe6 = (Pipe)doc.Create.NewPipe(p1, p4, selPipeType);
+                                pipe6 = doc.Create.NewPipe(p1, p4, selPipeType);
                                 lc3 = pipe6.Location as LocationCurve;
-                                Parameter p666 = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                                p666.SetValueString("25");
+                                Parameter branchDiameter = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                                branchDiameter.SetValueString("25");
                             }
                             // The row is horizontal, so the offset branch runs along Y, toward the
                             // side of the picked point. A single head counts as a vertical row above.
@@ -300,10 +297,10 @@ namespace MelmeTra.MileTec
                                     p4 = new XYZ(tempXyz.X, tempXyz.Y - ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.OffSetVal),
                                         tempXyz.Z + ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.LengthVal));
                                 }
-                                pipe6 = (Pipe)doc.Create.NewPipe(p1, p4, selPipeType);
+                                pipe6 = doc.Create.NewPipe(p1, p4, selPipeType);
                                 lc3 = pipe6.Location as LocationCurve;
-                                Parameter p666 = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                                p666.SetValueString("25");
+                                Parameter branchDiameter = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                                branchDiameter.SetValueString("25");
                             }
                             // Diagonal row whose first head has the larger X. The offset end p4 is
                             // moved perpendicular to the row, toward the side of the picked point.
@@ -336,10 +333,10 @@ namespace MelmeTra.MileTec
                                    tempXyz.Z + ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.LengthVal));
                                 }
 
-                                pipe6 = (Pipe)doc.Create.NewPipe(p1, p4, selPipeType);
+                                pipe6 = doc.Create.NewPipe(p1, p4, selPipeType);
                                 lc3 = pipe6.Location as LocationCurve;
-                                Parameter p666 = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                                p666.SetValueString("25");
+                                Parameter branchDiameter = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                                branchDiameter.SetValueString("25");
                             }
                             // Diagonal row whose first head has the smaller X. The X sign of the
                             // offset is mirrored against the branch above.
@@ -363,10 +360,10 @@ namespace MelmeTra.MileTec
                                 tempXyz.Z + ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.LengthVal));
                                 }
 
-                                pipe6 = (Pipe)doc.Create.NewPipe(p1, p4, selPipeType);
+                                pipe6 = doc.Create.NewPipe(p1, p4, selPipeType);
                                 lc3 = pipe6.Location as LocationCurve;
-                                Parameter p666 = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                                p666.SetValueString("25");
+                                Parameter branchDiameter = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                                branchDiameter.SetValueString("25");
                             }
 
                             // p2 is the previous head's offset end. It is null only for the first
@@ -377,7 +374,7 @@ namespace MelmeTra.MileTec
                                 // segment between them is horizontal.
                                 if (Math.Abs(p2.Y - p4.Y) < 1e-10)
                                 {
-                                    pipe2 = (Pipe)doc.Create.NewPipe(p2, p4, selPipeType);
+                                    pipe2 = doc.Create.NewPipe(p2, p4, selPipeType);
                                     lc = pipe2.Location as LocationCurve;
                                     // A segment that starts left of the side point is sized from
                                     // the front of the table. Otherwise it is sized from the back,
@@ -399,7 +396,7 @@ namespace MelmeTra.MileTec
                                 // segment between them is vertical.
                                 if (Math.Abs(p2.X - p4.X) < 1e-10)
                                 {
-                                    pipe2 = (Pipe)doc.Create.NewPipe(p2, p4, selPipeType);
+                                    pipe2 = doc.Create.NewPipe(p2, p4, selPipeType);
                                     lc = pipe2.Location as LocationCurve;
                                     // For a vertical main, a start above the side point takes the
                                     // front-of-table size, mirroring the left/right rule above.
@@ -438,7 +435,7 @@ namespace MelmeTra.MileTec
                                     // Midpoint of the segment, kept at the main's elevation p2.Z.
                                     // For example, p2 = (0, 4) and p4 = (4, 0) give p3 = (2, 2).
                                     p3 = new XYZ((p2.X + p4.X) / 2.0, (p2.Y + p4.Y) / 2.0, p2.Z);
-                                    pipe7 = (Pipe)doc.Create.NewPipe(p2, p3, selPipeType);
+                                    pipe7 = doc.Create.NewPipe(p2, p3, selPipeType);
                                     parameter2 = pipe7.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[t - 1]);
                                     if (null != pipe7)
@@ -457,7 +454,7 @@ namespace MelmeTra.MileTec
                                     // Drawing the second half onto pipe7's free connector joins
                                     // the halves end to end. The second half takes the size from
                                     // the other end of the table.
-                                    pipe8 = (Pipe)doc.Create.NewPipe(p4, conn7, selPipeType);
+                                    pipe8 = doc.Create.NewPipe(p4, conn7, selPipeType);
                                     parameter2 = pipe8.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[count - t - 1]);
                                 }
@@ -470,7 +467,7 @@ namespace MelmeTra.MileTec
                                     doc.Delete(pipe2);
                                     pipe2 = null;
                                     p3 = new XYZ((p2.X + p4.X) / 2.0, (p2.Y + p4.Y) / 2.0, p2.Z);
-                                    pipe7 = (Pipe)doc.Create.NewPipe(p2, p3, selPipeType);
+                                    pipe7 = doc.Create.NewPipe(p2, p3, selPipeType);
                                     parameter2 = pipe7.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[t - 1]);
                                     if (null != pipe7)
@@ -484,7 +481,7 @@ namespace MelmeTra.MileTec
                                             }
                                         }
                                     }
-                                    pipe8 = (Pipe)doc.Create.NewPipe(p4, conn7, selPipeType);
+                                    pipe8 = doc.Create.NewPipe(p4, conn7, selPipeType);
                                     parameter2 = pipe8.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[count - t - 1]);
                                 }
@@ -497,7 +494,7 @@ namespace MelmeTra.MileTec
                                     doc.Delete(pipe2);
                                     pipe2 = null;
                                     p3 = new XYZ(pos.X, p2.Y, p2.Z);
-                                    pipe7 = (Pipe)doc.Create.NewPipe(p2, p3, selPipeType);
+                                    pipe7 = doc.Create.NewPipe(p2, p3, selPipeType);
                                     parameter2 = pipe7.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[t - 1]);
                                     if (null != pipe7)
@@ -511,7 +508,7 @@ namespace MelmeTra.MileTec
                                             }
                                         }
                                     }
-                                    pipe8 = (Pipe)doc.Create.NewPipe(p4, conn7, selPipeType);
+                                    pipe8 = doc.Create.NewPipe(p4, conn7, selPipeType);
                                     parameter2 = pipe8.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[count - t - 1]);
                                 }
@@ -523,7 +520,7 @@ namespace MelmeTra.MileTec
                                     doc.Delete(pipe2);
                                     pipe2 = null;
                                     p3 = new XYZ(p2.X, pos.Y, p2.Z);
-                                    pipe7 = (Pipe)doc.Create.NewPipe(p2, p3, selPipeType);
+                                    pipe7 = doc.Create.NewPipe(p2, p3, selPipeType);
                                     parameter2 = pipe7.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[t - 1]);
                                     if (null != pipe7)
@@ -537,7 +534,7 @@ namespace MelmeTra.MileTec
                                             }
                                         }
                                     }
-                                    pipe8 = (Pipe)doc.Create.NewPipe(p4, conn7, selPipeType);
+                                    pipe8 = doc.Create.NewPipe(p4, conn7, selPipeType);
                                     parameter2 = pipe8.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[count - t - 1]);
                                 }
@@ -723,32 +720,29 @@ namespace MelmeTra.MileTec
                     if (cft.radioButton2.Checked)
                     {
                         MessageBox.Show("此功能不能框选必须一个一个的选喷头");
-                        FilteredElementCollector collector = new FilteredElementCollector(doc);
-                        collector.OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeType));
                         IList<Reference> pickList2;
                         pickList2 = sel.PickObjects(Autodesk.Revit.UI.Selection.ObjectType.Element,
                             new SprinklerSelectionFilter(), "选择喷头");
                         XYZ pos = uidoc.Selection.PickPoint();
-                        List<Element> Ls = new List<Element>();
+                        List<Element> heads = new List<Element>();
                         foreach (Reference c in pickList2)
                         {
-                            Element eld = uidoc.Document.GetElement(c);
-                            if (eld is FamilyInstance)
+                            Element head = uidoc.Document.GetElement(c);
+                            if (head is FamilyInstance)
                             {
-                                Ls.Add(eld as FamilyInstance);
+                                heads.Add(head);
                             }
                         }
-                        string a1 = Ls.Count.ToString();
-                        if (a1 == "0")
+                        int count = heads.Count;
+                        if (count == 0)
                         {
                             MessageBox.Show("没有选中对象");
                             return Result.Failed;
                         }
-                        int count = Convert.ToInt32(a1);
-                        lp1 = (Ls[0] as Element).Location as LocationPoint;
-                        // Reading Ls[1] requires at least two picked heads. A single head makes
+                        lp1 = heads[0].Location as LocationPoint;
+                        // Reading heads[1] requires at least two picked heads. A single head makes
                         // this index throw, and the command ends through the catch block.
-                        lp2 = (Ls[1] as Element).Location as LocationPoint;
+                        lp2 = heads[1].Location as LocationPoint;
                         double tan;
                         // For a diagonal pair, heads are sorted by X only, ascending. lp1 and lp2
                         // become the two left-most heads and define the slope.
@@ -759,18 +753,18 @@ namespace MelmeTra.MileTec
                             {
                                 for (int n = 0; n < count - m - 1; n++)
                                 {
-                                    LocationPoint pointLeft = Ls[n].Location as LocationPoint;
-                                    LocationPoint pointRight = Ls[n + 1].Location as LocationPoint;
+                                    LocationPoint pointLeft = heads[n].Location as LocationPoint;
+                                    LocationPoint pointRight = heads[n + 1].Location as LocationPoint;
                                     if (pointLeft.Point.X > pointRight.Point.X)
                                     {
-                                        swapObject = Ls[n];
-                                        Ls[n] = Ls[n + 1];
-                                        Ls[n + 1] = swapObject;
+                                        swapObject = heads[n];
+                                        heads[n] = heads[n + 1];
+                                        heads[n + 1] = swapObject;
                                     }
                                 }
                             }
-                            lp1 = Ls[0].Location as LocationPoint;
-                            lp2 = Ls[1].Location as LocationPoint;
+                            lp1 = heads[0].Location as LocationPoint;
+                            lp2 = heads[1].Location as LocationPoint;
                         }
                         // For a horizontal or vertical pair, the same X/Y bubble sort as the
                         // box-select branch is used. lp1 and lp2 become the ends of the row.
@@ -781,21 +775,21 @@ namespace MelmeTra.MileTec
                             {
                                 for (int j = count - 1; j >= i; j--)
                                 {
-                                    LocationPoint pointObject1 = Ls.ElementAt(j).Location as LocationPoint;
-                                    LocationPoint pointObject2 = Ls.ElementAt(j - 1).Location as LocationPoint;
+                                    LocationPoint pointObject1 = heads.ElementAt(j).Location as LocationPoint;
+                                    LocationPoint pointObject2 = heads.ElementAt(j - 1).Location as LocationPoint;
                                     if (pointObject1.Point.X < pointObject2.Point.X
                                         || pointObject1.Point.Y > pointObject2.Point.Y)
                                     {
 
-                                        tempObject = Ls[j];
-                                        Ls[j] = Ls[j - 1];
-                                        Ls[j - 1] = tempObject;
+                                        tempObject = heads[j];
+                                        heads[j] = heads[j - 1];
+                                        heads[j - 1] = tempObject;
                                     }
 
                                 }
                             }
-                            lp1 = Ls.ElementAt(0).Location as LocationPoint;
-                            lp2 = Ls.ElementAt(count - 1).Location as LocationPoint;
+                            lp1 = heads.ElementAt(0).Location as LocationPoint;
+                            lp2 = heads.ElementAt(count - 1).Location as LocationPoint;
                         }
                         // Slope from lp1 to lp2. It is infinite or NaN for a vertical row, which
                         // is handled by the X-equality branches below.
@@ -811,10 +805,10 @@ namespace MelmeTra.MileTec
                         }
                         else if (cft.DialogResult == DialogResult.OK)
                         {
-                            frm_piz.readxml();
-                            for (int i1 = 0; i1 < frm_piz.dataGridView2.Rows.Count; i1++)
+                            frmDiameter.readxml();
+                            for (int i1 = 0; i1 < frmDiameter.dataGridView2.Rows.Count; i1++)
                             {
-                                arr.Add(frm_piz.dataGridView2.Rows[i1].Cells[1].Value.ToString());
+                                arr.Add(frmDiameter.dataGridView2.Rows[i1].Cells[1].Value.ToString());
                             }
                             // Only an empty table is rejected here. The one-by-one branch does not
                             // compare table size with the number of heads.
@@ -831,7 +825,7 @@ namespace MelmeTra.MileTec
                             MessageBox.Show("有偏移量的偏移支管必须确定方向");
                             return Result.Failed;
                         }
-                        foreach (FamilyInstance fi in Ls)
+                        foreach (FamilyInstance fi in heads)
                         {
                             if (null != fi && null != fi.MEPModel)
                             {
@@ -845,7 +839,7 @@ namespace MelmeTra.MileTec
                             }
 
                             //获取族中的点  
-                            LocationPoint tempPoint = (fi as Element).Location as LocationPoint;
+                            LocationPoint tempPoint = fi.Location as LocationPoint;
                             XYZ tempXyz = tempPoint.Point;
                             // Rejects a head whose line to the side point has slope exactly -tan,
                             // using an exact double comparison.
@@ -855,9 +849,9 @@ namespace MelmeTra.MileTec
                                 return Result.Failed;
                             }
                             p1 = new XYZ(tempXyz.X, tempXyz.Y, tempXyz.Z + ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.LengthVal));
-                            Pipe newPipe = (Pipe)doc.Create.NewPipe(p1, conn1, selPipeType);
-                            Parameter parskz1 = newPipe.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                            parskz1.SetValueString("25");
+                            Pipe newPipe = doc.Create.NewPipe(p1, conn1, selPipeType);
+                            Parameter riserDiameter = newPipe.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                            riserDiameter.SetValueString("25");
 
                             if (Math.Abs(lp1.Point.X - lp2.Point.X) < 1e-10)
                             {
@@ -872,10 +866,10 @@ namespace MelmeTra.MileTec
                                         tempXyz.Y, tempXyz.Z + ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.LengthVal));
                                 }
 
-                                pipe6 = (Pipe)doc.Create.NewPipe(p1, p4, selPipeType);
+                                pipe6 = doc.Create.NewPipe(p1, p4, selPipeType);
                                 lc3 = pipe6.Location as LocationCurve;
-                                Parameter p666 = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                                p666.SetValueString("25");
+                                Parameter branchDiameter = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                                branchDiameter.SetValueString("25");
                             }
                             if (Math.Abs(lp1.Point.Y - lp2.Point.Y) < 1e-10)
                             {
@@ -889,10 +883,10 @@ namespace MelmeTra.MileTec
                                     p4 = new XYZ(tempXyz.X, tempXyz.Y - ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.OffSetVal),
                                         tempXyz.Z + ProjectConst.MilliMeter2Foot * Convert.ToDouble(cft.LengthVal));
                                 }
-                                pipe6 = (Pipe)doc.Create.NewPipe(p1, p4, selPipeType);
+                                pipe6 = doc.Create.NewPipe(p1, p4, selPipeType);
                                 lc3 = pipe6.Location as LocationCurve;
-                                Parameter p666 = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                                p666.SetValueString("25");
+                                Parameter branchDiameter = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                                branchDiameter.SetValueString("25");
                             }
                             // Diagonal row with lp1 right of lp2. Unlike the box-select branch, d
                             // is squared before the square root here, so the plan offset length is
@@ -977,10 +971,10 @@ namespace MelmeTra.MileTec
 
 
 
-                                pipe6 = (Pipe)doc.Create.NewPipe(p1, p4, selPipeType);
+                                pipe6 = doc.Create.NewPipe(p1, p4, selPipeType);
                                 lc3 = pipe6.Location as LocationCurve;
-                                Parameter p666 = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                                p666.SetValueString("25");
+                                Parameter branchDiameter = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                                branchDiameter.SetValueString("25");
                             }
                             // Diagonal row with lp1 left of lp2.
                             if (Math.Abs(lp1.Point.Y - lp2.Point.Y) > 1e-10 && Math.Abs(lp1.Point.X - lp2.Point.X) > 1e-10
@@ -1053,10 +1047,10 @@ namespace MelmeTra.MileTec
                                 }
 
 
-                                pipe6 = (Pipe)doc.Create.NewPipe(p1, p4, selPipeType);
+                                pipe6 = doc.Create.NewPipe(p1, p4, selPipeType);
                                 lc3 = pipe6.Location as LocationCurve;
-                                Parameter p666 = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
-                                p666.SetValueString("25");
+                                Parameter branchDiameter = pipe6.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
+                                branchDiameter.SetValueString("25");
                             }
                             // From here the one-by-one branch joins heads as in the box-select
                             // branch, except that diagonal mains are drawn rather than rejected.
@@ -1064,7 +1058,7 @@ namespace MelmeTra.MileTec
                             {
                                 if (Math.Abs(p2.Y - p4.Y) < 1e-10)
                                 {
-                                    pipe2 = (Pipe)doc.Create.NewPipe(p2, p4, selPipeType);
+                                    pipe2 = doc.Create.NewPipe(p2, p4, selPipeType);
                                     lc = pipe2.Location as LocationCurve;
                                     if (lc.Curve.get_EndPoint(0).X < pos.X)
                                     {
@@ -1080,7 +1074,7 @@ namespace MelmeTra.MileTec
                                 }
                                 if (Math.Abs(p2.X - p4.X) < 1e-10)
                                 {
-                                    pipe2 = (Pipe)doc.Create.NewPipe(p2, p4, selPipeType);
+                                    pipe2 = doc.Create.NewPipe(p2, p4, selPipeType);
                                     lc = pipe2.Location as LocationCurve;
                                     if (lc.Curve.get_EndPoint(0).Y > pos.Y)
                                     {
@@ -1097,7 +1091,7 @@ namespace MelmeTra.MileTec
                                 // same left/right rule, using the start point's X.
                                 if (Math.Abs(p2.X - p4.X) > 1e-10 && Math.Abs(p2.Y - p4.Y) > 1e-10)
                                 {
-                                    pipe2 = (Pipe)doc.Create.NewPipe(p2, p4, selPipeType);
+                                    pipe2 = doc.Create.NewPipe(p2, p4, selPipeType);
                                     lc = pipe2.Location as LocationCurve;
                                     if (lc.Curve.get_EndPoint(0).X < pos.X)
                                     {
@@ -1121,7 +1115,7 @@ namespace MelmeTra.MileTec
                                     doc.Delete(pipe2);
                                     pipe2 = null;
                                     p3 = new XYZ((p2.X + p4.X) / 2.0, (p2.Y + p4.Y) / 2.0, p2.Z);
-                                    pipe7 = (Pipe)doc.Create.NewPipe(p2, p3, selPipeType);
+                                    pipe7 = doc.Create.NewPipe(p2, p3, selPipeType);
                                     parameter2 = pipe7.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[t - 1]);
                                     if (null != pipe7)
@@ -1135,7 +1129,7 @@ namespace MelmeTra.MileTec
                                             }
                                         }
                                     }
-                                    pipe8 = (Pipe)doc.Create.NewPipe(p4, conn7, selPipeType);
+                                    pipe8 = doc.Create.NewPipe(p4, conn7, selPipeType);
                                     parameter2 = pipe8.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[count - t - 1]);
                                 }
@@ -1148,7 +1142,7 @@ namespace MelmeTra.MileTec
                                     doc.Delete(pipe2);
                                     pipe2 = null;
                                     p3 = new XYZ((p2.X + p4.X) / 2.0, (p2.Y + p4.Y) / 2.0, p2.Z);
-                                    pipe7 = (Pipe)doc.Create.NewPipe(p2, p3, selPipeType);
+                                    pipe7 = doc.Create.NewPipe(p2, p3, selPipeType);
                                     parameter2 = pipe7.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[t - 1]);
                                     if (null != pipe7)
@@ -1162,7 +1156,7 @@ namespace MelmeTra.MileTec
                                             }
                                         }
                                     }
-                                    pipe8 = (Pipe)doc.Create.NewPipe(p4, conn7, selPipeType);
+                                    pipe8 = doc.Create.NewPipe(p4, conn7, selPipeType);
                                     parameter2 = pipe8.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[count - t - 1]);
                                 }
@@ -1176,7 +1170,7 @@ namespace MelmeTra.MileTec
                                     doc.Delete(pipe2);
                                     pipe2 = null;
                                     p3 = new XYZ(pos.X, p2.Y, p2.Z);
-                                    pipe7 = (Pipe)doc.Create.NewPipe(p2, p3, selPipeType);
+                                    pipe7 = doc.Create.NewPipe(p2, p3, selPipeType);
                                     parameter2 = pipe7.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[t - 1]);
                                     if (null != pipe7)
@@ -1190,7 +1184,7 @@ namespace MelmeTra.MileTec
                                             }
                                         }
                                     }
-                                    pipe8 = (Pipe)doc.Create.NewPipe(p4, conn7, selPipeType);
+                                    pipe8 = doc.Create.NewPipe(p4, conn7, selPipeType);
                                     parameter2 = pipe8.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[count - t - 1]);
                                 }
@@ -1203,7 +1197,7 @@ namespace MelmeTra.MileTec
                                     doc.Delete(pipe2);
                                     pipe2 = null;
                                     p3 = new XYZ(p2.X, pos.Y, p2.Z);
-                                    pipe7 = (Pipe)doc.Create.NewPipe(p2, p3, selPipeType);
+                                    pipe7 = doc.Create.NewPipe(p2, p3, selPipeType);
                                     parameter2 = pipe7.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[t - 1]);
                                     if (null != pipe7)
@@ -1217,7 +1211,7 @@ namespace MelmeTra.MileTec
                                             }
                                         }
                                     }
-                                    pipe8 = (Pipe)doc.Create.NewPipe(p4, conn7, selPipeType);
+                                    pipe8 = doc.Create.NewPipe(p4, conn7, selPipeType);
                                     parameter2 = pipe8.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM);
                                     parameter2.SetValueString(arr[count - t - 1]);
                                 }
