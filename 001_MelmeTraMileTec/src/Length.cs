@@ -51,12 +51,11 @@ namespace MelmeTra.MileTec
                     {
                         trans.Start();
                         //创建线并且添加到文档中
-                        Autodesk.Revit.DB.Curve DetailApplication = doc.Application.Create.NewLine(startPoint, endPoint, true);
+                        Autodesk.Revit.DB.Curve curve = doc.Application.Create.NewLine(startPoint, endPoint, true);
 
                         Autodesk.Revit.DB.View acview = data.Application.ActiveUIDocument.Document.ActiveView;
-                        Autodesk.Revit.DB.DetailCurve detailCurve = doc.Create.NewDetailCurve(acview, DetailApplication);
-                        ElementId ci = detailCurve.Id;
-                        detailCurveIds.Add(ci);
+                        Autodesk.Revit.DB.DetailCurve detailCurve = doc.Create.NewDetailCurve(acview, curve);
+                        detailCurveIds.Add(detailCurve.Id);
 
                         trans.Commit();
                         startPoint = endPoint;
@@ -69,7 +68,7 @@ namespace MelmeTra.MileTec
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
             }
             MessageBox.Show("路径长度为：" + lengths);
             // Runs after the catch too, so lines drawn before an error are still removed.
@@ -82,7 +81,7 @@ namespace MelmeTra.MileTec
             return Result.Succeeded;
         }
 
-        #region 6607---选点
+        #region 选点
 
         /// <summary>
         /// Returns null when the pick is cancelled by right-click or Esc, since the thrown
@@ -93,8 +92,8 @@ namespace MelmeTra.MileTec
             XYZ point = null;
             try
             {
-                Autodesk.Revit.UI.Selection.ObjectSnapTypes sna = Autodesk.Revit.UI.Selection.ObjectSnapTypes.Endpoints | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Midpoints | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Nearest | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Intersections | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Perpendicular | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Tangents | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Quadrants | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Points;
-                point = uiDoc.Selection.PickPoint(sna, "请选择一个点！");
+                Autodesk.Revit.UI.Selection.ObjectSnapTypes snapTypes = Autodesk.Revit.UI.Selection.ObjectSnapTypes.Endpoints | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Midpoints | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Nearest | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Intersections | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Perpendicular | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Tangents | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Quadrants | Autodesk.Revit.UI.Selection.ObjectSnapTypes.Points;
+                point = uiDoc.Selection.PickPoint(snapTypes, "请选择一个点！");
                 // Z is flattened to 0, so every length is measured in the horizontal plane.
                 point = new XYZ(point.X, point.Y, 0);
             }

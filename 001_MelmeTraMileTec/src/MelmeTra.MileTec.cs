@@ -19,17 +19,15 @@ namespace MelmeTra.MileTec
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
 
-            Autodesk.Revit.UI.UIApplication applitest = commandData.Application;
+            Autodesk.Revit.UI.UIApplication uiApp = commandData.Application;
 
-            Autodesk.Revit.UI.UIDocument uDocument = applitest.ActiveUIDocument;
+            Autodesk.Revit.UI.UIDocument uDocument = uiApp.ActiveUIDocument;
 
-            Document documentTest = uDocument.Document;
+            Document doc = uDocument.Document;
 
             View3D v3D = null;//新剖视图名
-            FilteredElementCollector filter = new FilteredElementCollector(documentTest);
-            filter.OfClass(typeof(View3D)).ToElements();
 
-            Transaction transaction = new Transaction(documentTest, "局部剖视图");
+            Transaction transaction = new Transaction(doc, "局部剖视图");
 
             try
             {
@@ -50,7 +48,7 @@ namespace MelmeTra.MileTec
                 {
                     BoundingBoxXYZ myBox = new BoundingBoxXYZ();
 
-                    Autodesk.Revit.DB.Level buildLevel = documentTest.ActiveView.GenLevel;
+                    Autodesk.Revit.DB.Level buildLevel = doc.ActiveView.GenLevel;
 
                     double X_max = 0, Y_max = 0, X_min = 0, Y_min = 0;//X最大值,X最小值
 
@@ -82,10 +80,10 @@ namespace MelmeTra.MileTec
                     // The top is the level elevation plus the entered height in meters converted
                     // to feet, the internal unit. With a level at 10 ft, 3 m gives about 10 + 3 ×
                     // 3.2808 = 19.84 ft.
-                    myBox.Max = new XYZ(X_max, Y_max, Convert.ToDouble(buildLevel.Elevation) + MelmeTra.RvtCommon.ProjectConst.Meter2Foot * Convert.ToDouble(frm1.HeightVal));
+                    myBox.Max = new XYZ(X_max, Y_max, buildLevel.Elevation + MelmeTra.RvtCommon.ProjectConst.Meter2Foot * Convert.ToDouble(frm1.HeightVal));
                     // The box floor sits at the elevation of the active view's level, so the
                     // active view needs an associated level.
-                    myBox.Min = new XYZ(X_min, Y_min, Convert.ToDouble(buildLevel.Elevation));// buildLevel.Elevation= 建筑基面标高
+                    myBox.Min = new XYZ(X_min, Y_min, buildLevel.Elevation);// buildLevel.Elevation= 建筑基面标高
                     if (myBox == null)
                     {
                         throw new Exception("No BoundingBoxXYZ instance found.");
@@ -95,7 +93,7 @@ namespace MelmeTra.MileTec
 
                     ElementId id = new ElementId(-1);
 
-                    IList<Element> allViewFamilyTypes = new FilteredElementCollector(documentTest).OfClass(typeof(ViewFamilyType)).ToElements();
+                    IList<Element> allViewFamilyTypes = new FilteredElementCollector(doc).OfClass(typeof(ViewFamilyType)).ToElements();
 
                     foreach (Element viewFamilyType in allViewFamilyTypes)
                     {
@@ -109,14 +107,14 @@ namespace MelmeTra.MileTec
 
                     // This is the first view family type found whose family is three-dimensional;
                     // the id stays at -1 if none is found.
-                    v3D = View3D.CreateIsometric(documentTest, id);
+                    v3D = View3D.CreateIsometric(doc, id);
 
                     v3D.SectionBox = myBox;
                 }
             }
             catch (Exception e)
             {
-                MessageBox.Show(e.Message.ToString());
+                MessageBox.Show(e.Message);
                 return Result.Failed;
             }
             finally
@@ -153,14 +151,12 @@ namespace MelmeTra.MileTec
         {
             UIApplication app = commandData.Application;
             UIDocument uidoc = app.ActiveUIDocument;
-            Selection sel = app.ActiveUIDocument.Selection;
             Document doc = uidoc.Document;
-            UIApplication uiApp = app;
 
             string relativeFamilyPath = "";
             // The entry keyed "Imperial Library" is the starting folder for the dialog; if it is
             // absent, the out value becomes null and the fallback below applies.
-            uiApp.Application.GetLibraryPaths().TryGetValue("Imperial Library", out relativeFamilyPath);
+            app.Application.GetLibraryPaths().TryGetValue("Imperial Library", out relativeFamilyPath);
 
             //如果没有添加到库文件路径，则用C盘根目录
             if (string.IsNullOrEmpty(relativeFamilyPath))

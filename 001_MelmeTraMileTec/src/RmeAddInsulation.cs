@@ -164,8 +164,7 @@ namespace MelmeTra.MileTec
             // For example, with MilliMeter2Foot near 1/304.8, a diameter of 0.164 ft becomes about
             // 50 mm.
             d = d / ProjectConst.MilliMeter2Foot;
-            double th = readxml(city,mess,d);
-            return th  ;
+            return readxml(city,mess,d);
         }
         private void setcityandmess()
         {
@@ -191,7 +190,7 @@ namespace MelmeTra.MileTec
           string path = Cpath+"\\FENVIRIX\\Revit MEP AddIn MelmeTra_2014\\config.xml";
             // Load throws if the file is missing, and nothing in this class catches it.
             doc.Load(path);
-            XmlNodeList nodeD = (doc.SelectSingleNode("MYCONGIF")).ChildNodes;
+            XmlNodeList nodeD = doc.SelectSingleNode("MYCONGIF").ChildNodes;
             foreach (XmlNode nodecity in nodeD)
             {
                 // The cast assumes every child is an element. A comment or text node in the config
@@ -209,7 +208,7 @@ namespace MelmeTra.MileTec
                         {
                             if (xmltyM.GetAttribute("max")== "∞" || Convert.ToDouble(xmltyM.GetAttribute("max")) > d)
                             {
-                               th = Convert.ToDouble((xmltyM.GetAttribute("value")));
+                               th = Convert.ToDouble(xmltyM.GetAttribute("value"));
                             }
                         }                      
                     }

@@ -6,8 +6,6 @@ using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using MelmeTra.RvtCommon;
-using System.Windows.Controls.Primitives;
-using ToolTip = System.Windows.Controls.ToolTip;
 namespace MelmeTra.MileTec
 {
     [Autodesk.Revit.Attributes.TransactionAttribute(Autodesk.Revit.Attributes.TransactionMode.Manual)]
@@ -30,10 +28,6 @@ namespace MelmeTra.MileTec
             Room room = doc.GetElement(sel.PickObject(ObjectType.Element, "room")) as Room;
             LocationPoint roomLocation = room?.Location as LocationPoint;
             XYZ roomXYZ = roomLocation?.Point;
-
-            FilteredElementCollector filteredElementCollector = new FilteredElementCollector(doc);
-            filteredElementCollector.OfClass(typeof(PipeType));
-            Element elementPipe = filteredElementCollector.FirstElement();
 
             // If the pick is not a room, room is null, and this check reports it.
             if (null == room)
@@ -69,11 +63,11 @@ namespace MelmeTra.MileTec
             {
                 FilteredElementCollector collector = new FilteredElementCollector(uiDoc.Document);
                 collector.OfCategory(BuiltInCategory.OST_Sprinklers).OfClass(typeof(FamilySymbol));
-                FamilySymbol elem = null;
+                FamilySymbol sprinklerType = null;
                 // Only the first sprinkler type is used.
                 foreach (Element e in collector)
                 {                  
-                    elem = e as FamilySymbol;
+                    sprinklerType = e as FamilySymbol;
                     break;
                 }
                 double k = 0;
@@ -96,7 +90,7 @@ namespace MelmeTra.MileTec
                         // min Y and max X edges.
                         if (room.IsPointInRoom(xyz)&& xyz.Y > min.Y + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) && xyz.X < max.X - ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal))
                         {
-                            FamilyInstance instance = uiDoc.Document.Create.NewFamilyInstance(xyz, elem
+                            FamilyInstance instance = uiDoc.Document.Create.NewFamilyInstance(xyz, sprinklerType
                             , Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                             instance.get_Parameter(BuiltInParameter.RBS_OFFSET_PARAM).Set(ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.HiVal));
                         }  
@@ -109,7 +103,7 @@ namespace MelmeTra.MileTec
                             && max.X - xyz.X < ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) && xyz.Y - min.Y < ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal))
                         { 
                                 XYZ xyz1 = new XYZ(min.X - ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal) / 2, max.Y - k - ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisVal), roomXYZ.Z + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.HiVal));
-                                uiDoc.Document.Create.NewFamilyInstance(xyz1, elem
+                                uiDoc.Document.Create.NewFamilyInstance(xyz1, sprinklerType
                                 , Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                         }
                         j = j + ProjectConst.MilliMeter2Foot * System.Convert.ToDouble(dlg.DisPoVal);

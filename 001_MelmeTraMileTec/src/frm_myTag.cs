@@ -30,7 +30,7 @@ namespace MelmeTra.MileTec
         private RadioButton rbtn_conduit;
         private RadioButton rbtn_Cabletray;
         private TagManager m_tagManager;
-        private INIClass cls;
+        private INIClass m_iniFile;
         private ExternalCommandData _revit;
 
         protected override void Dispose(bool disposing)
@@ -237,27 +237,27 @@ namespace MelmeTra.MileTec
                     if (this.rbtn_duct.Checked)
                     {
                         this.m_tagManager.TagType = TagType.Duct;
-                        this.cls.IniWriteValue("TagConfig", "ducttagtype", this.comTagType.Text);
+                        this.m_iniFile.IniWriteValue("TagConfig", "ducttagtype", this.comTagType.Text);
                     }
                     else if (this.rbtn_pipe.Checked)
                     {
                         this.m_tagManager.TagType = TagType.Pipe;
-                        this.cls.IniWriteValue("TagConfig", "pipetagtype", this.comTagType.Text);
+                        this.m_iniFile.IniWriteValue("TagConfig", "pipetagtype", this.comTagType.Text);
                     }
                     else if (this.rbtn_Cabletray.Checked)
                     {
                         this.m_tagManager.TagType = TagType.CableTray;
-                        this.cls.IniWriteValue("TagConfig", "cabletraytagtype", this.comTagType.Text);
+                        this.m_iniFile.IniWriteValue("TagConfig", "cabletraytagtype", this.comTagType.Text);
                     }
                     else if (this.rbtn_conduit.Checked)
                     {
                         this.m_tagManager.TagType = TagType.Conduit;
-                        this.cls.IniWriteValue("TagConfig", "conduittagtype", this.comTagType.Text);
+                        this.m_iniFile.IniWriteValue("TagConfig", "conduittagtype", this.comTagType.Text);
                     }
                     else if (this.rbtn_wire.Checked)
                     {
                         this.m_tagManager.TagType = TagType.Wire;
-                        this.cls.IniWriteValue("TagConfig", "wiretagtype", this.comTagType.Text);
+                        this.m_iniFile.IniWriteValue("TagConfig", "wiretagtype", this.comTagType.Text);
                     }
                     // The per-type key is written before these parses. Non-numeric text therefore
                     // still saves the tag choice, and the dialog stays open with the error shown.
@@ -266,8 +266,8 @@ namespace MelmeTra.MileTec
                     this.m_tagManager.TagFamilySymbol = this.getType(this.comTagType.Text);
                     // Small and Space are stored only after all values are parsed and the symbol
                     // is resolved.
-                    this.cls.IniWriteValue("TagConfig", "Small", this.txtSmall.Text);
-                    this.cls.IniWriteValue("TagConfig", "Space", this.txt_space.Text);
+                    this.m_iniFile.IniWriteValue("TagConfig", "Small", this.txtSmall.Text);
+                    this.m_iniFile.IniWriteValue("TagConfig", "Space", this.txt_space.Text);
                     base.DialogResult = DialogResult.OK;
                 }
             }
@@ -322,18 +322,18 @@ namespace MelmeTra.MileTec
 
         private void frm_myTag_Load(object sender, EventArgs e)
         {
-            // cls is created here rather than in the constructor, and button1_Click writes through
+            // m_iniFile is created here rather than in the constructor, and button1_Click writes through
             // it, so the form must be shown before OK can be clicked.
-            this.cls = new INIClass("tagconfig.ini");
-            string str = this.cls.IniReadValue("TagConfig", "Space");
-            if (str != "")
+            this.m_iniFile = new INIClass("tagconfig.ini");
+            string space = this.m_iniFile.IniReadValue("TagConfig", "Space");
+            if (space != "")
             {
-                this.txt_space.Text = str;
+                this.txt_space.Text = space;
             }
-            string str2 = this.cls.IniReadValue("TagConfig", "Small");
-            if (str2 != "")
+            string small = this.m_iniFile.IniReadValue("TagConfig", "Small");
+            if (small != "")
             {
-                this.txtSmall.Text = str2;
+                this.txtSmall.Text = small;
             }
             this.getType();
         }
@@ -350,27 +350,27 @@ namespace MelmeTra.MileTec
             if (this.rbtn_duct.Checked)
             {
                 runnerCollector.OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_DuctTags).ToElements();
-                tagtype = this.cls.IniReadValue("TagConfig", "ducttagtype");
+                tagtype = this.m_iniFile.IniReadValue("TagConfig", "ducttagtype");
             }
             else if (this.rbtn_pipe.Checked)
             {
                 runnerCollector.OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_PipeTags).ToElements();
-                tagtype = this.cls.IniReadValue("TagConfig", "pipetagtype");
+                tagtype = this.m_iniFile.IniReadValue("TagConfig", "pipetagtype");
             }
             else if (this.rbtn_wire.Checked)
             {
                 runnerCollector.OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_ElectricalCircuitTags).ToElements();
-                tagtype = this.cls.IniReadValue("TagConfig", "wiretagtype");
+                tagtype = this.m_iniFile.IniReadValue("TagConfig", "wiretagtype");
             }
             else if (this.rbtn_conduit.Checked)
             {
                 runnerCollector.OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_ConduitTags).ToElements();
-                tagtype = this.cls.IniReadValue("TagConfig", "conduittagtype");
+                tagtype = this.m_iniFile.IniReadValue("TagConfig", "conduittagtype");
             }
             else if (this.rbtn_Cabletray.Checked)
             {
                 runnerCollector.OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_CableTrayTags).ToElements();
-                tagtype = this.cls.IniReadValue("TagConfig", "cabletraytagtype");
+                tagtype = this.m_iniFile.IniReadValue("TagConfig", "cabletraytagtype");
             }
             IList<Element> elems = runnerCollector.ToElements();
             if (elems.Count != 0)
@@ -403,7 +403,7 @@ namespace MelmeTra.MileTec
             string[] strArray = typename.Split(new char[] { ':' });
             // Text without a ':' throws here; in button1_Click that exception is caught and shown
             // as a message.
-            string str = strArray[1];
+            string symbolName = strArray[1];
             FamilySymbol symbol = null;
             FilteredElementCollector runnerCollector = new FilteredElementCollector(this._revit.Application.ActiveUIDocument.Document);
             if (this.rbtn_duct.Checked)
@@ -433,7 +433,7 @@ namespace MelmeTra.MileTec
             {
                 foreach (Element element in elems)
                 {
-                    if (element.Name.Equals(str))
+                    if (element.Name.Equals(symbolName))
                     {
                         symbol = element as FamilySymbol;
                         break;
