@@ -167,7 +167,7 @@ namespace MelmeTra.MileTec
 
             tempSetting.ReadFromSettingFile();
 
-            RmeOpeningMonitorSetting monitorSetting = tempSetting.OpeningMonitorSetting; ;
+            RmeOpeningMonitorSetting monitorSetting = tempSetting.OpeningMonitorSetting;
 
             bool bNeedToWriteSetting = false;
 
@@ -353,7 +353,7 @@ namespace MelmeTra.MileTec
             {
                 if (isChanged)
                 {
-                    ProjectInfo projectInfo = document.ProjectInformation; ;
+                    ProjectInfo projectInfo = document.ProjectInformation;
 
                     if (null != projectInfo)
                     {

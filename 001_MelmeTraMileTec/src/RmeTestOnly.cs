@@ -114,7 +114,7 @@ namespace MelmeTra.MileTec
                                 XYZ end = new XYZ(0, 0, 10);
                                 // The pipe runs from the sprinkler connector to (0,0,10), a rise
                                 // of 10 units straight up along Z.
-                                Pipe pipe = revitDoc.Create.NewPipe(end, conn, pipeType);  //新建管道(终点,连接件,　管道类型)
+                                revitDoc.Create.NewPipe(end, conn, pipeType);  //新建管道(终点,连接件,　管道类型)
                                
                             }
                         }
@@ -296,7 +296,7 @@ namespace MelmeTra.MileTec
 
             Level level = elem as Level;
             // The final false creates the wall as non-structural.
-            Autodesk.Revit.DB.Wall wall = Autodesk.Revit.DB.Wall.Create(
+            Autodesk.Revit.DB.Wall.Create(
             RmeDocument,
             line,
             level.Id,
